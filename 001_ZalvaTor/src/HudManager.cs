@@ -1,0 +1,4 @@
+using UnityEngine;
+using ZalvaTor.Core;
+using ZalvaTor.Core.Managers;
+using ZalvaTor.Gui.Hud.Parts;

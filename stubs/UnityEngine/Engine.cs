@@ -632,7 +632,7 @@ namespace UnityEngine
 
         private static bool IsSerialized(FieldInfo field)
         {
-            if (field.IsStatic || field.IsNotSerialized || typeof(Delegate).IsAssignableFrom(field.FieldType))
+            if (field.IsStatic || field.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(field.FieldType))
                 return false;
             return field.IsPublic || field.IsDefined(typeof(SerializeField), false);
         }
@@ -697,7 +697,10 @@ namespace UnityEngine
             }
             if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract)
             {
-                copy = Activator.CreateInstance(value.GetType(), true);
+                Type actual = value.GetType();
+                copy = actual.GetConstructor(AnyInstance & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(actual, true)
+                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(actual);
                 CopyFields(value, copy, map, value.GetType(), null);
                 return true;
             }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ZalvaTor.Core;
-using ZalvaTor.Core.Components;
 using ZalvaTor.Core.Managers;
 
 namespace ZalvaTor.Gui {

@@ -1,9 +1,6 @@
-using ZalvaTor.Core.Settings;
 using ZalvaTor.Gui;
 using ZalvaTor.Gui.Menu;
-using ZalvaTor.World.Objects.Common;
 using UnityEngine;
-using P31RestKit;
 
 namespace ZalvaTor.Core.Managers
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using ZalvaTor.Core;
 using ZalvaTor.Core.Managers;
-using ZalvaTor.Core.Interface;
 using ZalvaTor.Gui.Components;
 
 namespace ZalvaTor.Core.Managers {

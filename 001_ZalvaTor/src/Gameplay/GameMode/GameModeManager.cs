@@ -23,9 +23,7 @@ namespace ZalvaTor.Gameplay.GameMode
 			if( gameMode == null || gameMode.HasStarted )
 				return;
 
-			// This calls StartGameMode directly, not InteralStart, so HasStarted stays false and
-			// enabled is not changed.
-			gameMode.StartGameMode();
+			gameMode.InteralStart();
 		}
 
 		public virtual void SetGameMode( GameMode gameModePrefab, bool autoStart = true )

@@ -112,7 +112,7 @@ namespace ZalvaTor.Gui.Menu {
 		}
 		
 		public void ActivatePauseMenu() {
-			ActivateMenu(PauseMenu);
+			ActivateMenu(PauseMenu.GetType());
 		}
 
 		public Menu DeactivateMenu() {			

@@ -15,8 +15,8 @@ namespace ZalvaTor.Props.Vehicles.Cars
         private void Update()
         {
             // Axes run from -1 to 1, and the Car setters clamp them again.
-            car.MotorInput = Input.GetAxis("Vertical");
-            car.SteerInput = Input.GetAxis("Horizontal");
+            car.MotorInput = UnityEngine.Input.GetAxis("Vertical");
+            car.SteerInput = UnityEngine.Input.GetAxis("Horizontal");
         }
     }
 }

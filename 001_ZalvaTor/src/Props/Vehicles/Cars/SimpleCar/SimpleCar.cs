@@ -104,20 +104,20 @@ namespace ZalvaTor.Props.Vehicles.Cars.SimpleCar
 
         protected void UpdateInputKeyboard()
         {
-            if (Input.GetAxis("Vertical") > 0)
+            if (UnityEngine.Input.GetAxis("Vertical") > 0)
             {
                 ProcessInputForward();
             }
-            else if(Input.GetAxis("Vertical") < 0)
+            else if(UnityEngine.Input.GetAxis("Vertical") < 0)
             {
                 ProcessInputBackward();
             }
 
-            if (Input.GetAxis("Horizontal") < 0)
+            if (UnityEngine.Input.GetAxis("Horizontal") < 0)
             {
                 ProcessInputLeft();
             }
-            else if (Input.GetAxis("Horizontal") > 0)
+            else if (UnityEngine.Input.GetAxis("Horizontal") > 0)
             {
                 ProcessInputRight();
             }

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using ZalvaTor.Audio;
+using ZalvaTor.Core;
+using ZalvaTor.Core.Asset;
+using ZalvaTor.Core.Managers;
+using ZalvaTor.Core.Pooling;
+using ZalvaTor.Gameplay.Achievement;
+using ZalvaTor.Gameplay.Mission;
+using ZalvaTor.Gui;
+using ZalvaTor.Gui.Components;
+using ZalvaTor.Input;
+
+/// <summary>
+/// A game made of the engine's own parts: a core prefab with the core managers, and scenes that
+/// an AwesomeScene joins to it with their own managers.
+/// </summary>
+static class EngineScene
+{
+    public static AwesomeCore CorePrefab;
+    public static AchievementDatabase Achievements;
+    public static AssetLibrary Library;
+
+    /// <summary>
+    /// A fresh engine with the core prefab made and the given scenes registered, each built by
+    /// AddAwesomeScene plus its own objects.
+    /// </summary>
+    public static void Reset(params (string name, Action build)[] scenes)
+    {
+        Engine.Reset(1280, 720, 320, null);
+        Achievements = ScriptableObject.CreateInstance<AchievementDatabase>();
+        Library = ScriptableObject.CreateInstance<AssetLibrary>();
+        CorePrefab = Engine.Asset(() =>
+        {
+            AwesomeCore core = new GameObject("AwesomeCore").AddComponent<AwesomeCore>();
+            PoolingManager pooling = SceneManager<PoolingManager>();
+            pooling.PrefabsToPool = new List<GameObject>();
+            pooling.PoolSizes = new List<int>();
+            AchievementManager achievementManager = SceneManager<AchievementManager>();
+            achievementManager.AchievementDatabase = Achievements;
+            AssetManager assetManager = SceneManager<AssetManager>();
+            assetManager.Library = Library;
+            core.managers = new List<ManagerHandle>
+            {
+                SceneManager<GameManager>(), SceneManager<AudioManager>(), pooling, SceneManager<GuiManager>(),
+                SceneManager<InputManager>(), achievementManager, assetManager
+            };
+            return core;
+        });
+        foreach (var scene in scenes)
+            Engine.RegisterScene(scene.name, scene.build);
+    }
+
+    /// <summary>
+    /// The scene's main camera and its AwesomeScene with the given scene managers.
+    /// </summary>
+    public static AwesomeScene AddAwesomeScene(params ManagerHandle[] sceneManagers)
+    {
+        GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(Animation));
+        cam.tag = "MainCamera";
+        AwesomeScene scene = new GameObject("AwesomeScene").AddComponent<AwesomeScene>();
+        scene.awesomeCorePrefab = CorePrefab;
+        scene.managerInstances = new List<ManagerHandle>(sceneManagers);
+        return scene;
+    }
+
+    /// <summary>
+    /// A manager on an object of its own type's name, as the core looks them up.
+    /// </summary>
+    public static T SceneManager<T>() where T : ManagerHandle
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    /// <summary>
+    /// A touchable GUI component: a sprite with a box collider, placed in the GUI camera's view.
+    /// </summary>
+    public static T AddGui<T>(string name, float x, float y) where T : GuiComponent
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<SpriteRenderer>().sprite = new Sprite(new Vector2(1, 1));
+        go.AddComponent<BoxCollider>();
+        go.transform.parent = AwesomeCore.GetTransform(CoreTransforms.Gui);
+        go.transform.localPosition = new Vector3(x, y, 5);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// The screen point of a GUI component's centre through the GUI camera.
+    /// </summary>
+    public static Vector2 ScreenPoint(Component component)
+    {
+        Camera gui = GuiManager.Instance.GuiCamera;
+        return gui.WorldToScreenPoint(component.collider.bounds.center);
+    }
+
+    public static void Tap(Vector2 at) { Tap(at, at); }
+
+    /// <summary>
+    /// A finger that goes down at one point and lifts at another, a frame each.
+    /// </summary>
+    public static void Tap(Vector2 down, Vector2 up)
+    {
+        Engine.SetTouch(TouchPhase.Began, down);
+        Engine.Step();
+        Engine.SetTouch(TouchPhase.Ended, up);
+        Engine.Step();
+    }
+
+    /// <summary>
+    /// A car prefab of the given kind: a body collider, a centre of mass, four wheel anchors with
+    /// a wheel collider each, and the car's damage, visuals and stats.
+    /// </summary>
+    public static T Car<T>(string id) where T : ZalvaTor.Props.Vehicles.Cars.BaseCar.Car
+    {
+        return Engine.Asset(() =>
+        {
+            GameObject go = new GameObject(id);
+            go.AddComponent<BoxCollider>().size = new Vector3(2, 1.5f, 4);
+            Transform com = new GameObject("COM").transform;
+            com.parent = go.transform;
+            T car = go.AddComponent<T>();
+            car.ID = id;
+            car.COM = com;
+            car.WheelAnchors = new List<Transform>();
+            var advanced = car as ZalvaTor.Props.Vehicles.Cars.AdvancedCar.AdvancedCar;
+            if (advanced != null)
+            {
+                advanced.WheelColliders = new List<WheelCollider>();
+                advanced.Gears = new List<ZalvaTor.Props.Vehicles.Cars.Gear>
+                {
+                    new ZalvaTor.Props.Vehicles.Cars.Gear { Acceleration = 2, MinSpeed = 0, MaxSpeed = 40 },
+                    new ZalvaTor.Props.Vehicles.Cars.Gear { Acceleration = 1.5f, MinSpeed = 30, MaxSpeed = 80 },
+                    new ZalvaTor.Props.Vehicles.Cars.Gear { Acceleration = 1, MinSpeed = 70, MaxSpeed = 120 }
+                };
+                advanced.ReverseGear = new ZalvaTor.Props.Vehicles.Cars.Gear { Acceleration = 1, MinSpeed = -30, MaxSpeed = 0 };
+                go.AddComponent<ZalvaTor.Props.Vehicles.Cars.AdvancedCar.Components.AdvancedCarDamage>();
+                var visuals = go.AddComponent<ZalvaTor.Props.Vehicles.Cars.AdvancedCar.Components.AdvancedCarVisuals>();
+                visuals.Colliders = new Collider[] { go.GetComponent<BoxCollider>() };
+                visuals.HoodCameraTransform = com;
+                visuals.Meshes = new MeshFilter[0];
+            }
+            float[] xs = { -1, 1, -1, 1 }, zs = { 1.5f, 1.5f, -1.5f, -1.5f };
+            for (int i = 0; i < 4; i++)
+            {
+                Transform anchor = new GameObject("Wheel" + i).transform;
+                anchor.parent = go.transform;
+                anchor.localPosition = new Vector3(xs[i], 0, zs[i]);
+                car.WheelAnchors.Add(anchor);
+                if (advanced != null)
+                {
+                    WheelCollider wheel = new GameObject("WheelCollider" + i).AddComponent<WheelCollider>();
+                    wheel.transform.parent = go.transform;
+                    advanced.WheelColliders.Add(wheel);
+                }
+            }
+            return car;
+        });
+    }
+}

@@ -76,11 +76,11 @@ static class EngineScene
     /// <summary>
     /// A touchable GUI component: a sprite with a box collider, placed in the GUI camera's view.
     /// </summary>
-    public static T AddGui<T>(string name, float x, float y) where T : GuiComponent
+    public static T AddGui<T>(string name, float x, float y, float width = 1, float height = 1) where T : GuiComponent
     {
         GameObject go = new GameObject(name);
-        go.AddComponent<SpriteRenderer>().sprite = new Sprite(new Vector2(1, 1));
-        go.AddComponent<BoxCollider>();
+        go.AddComponent<SpriteRenderer>().sprite = new Sprite(new Vector2(width, height));
+        go.AddComponent<BoxCollider>().size = new Vector3(width, height, 1);
         go.transform.parent = AwesomeCore.GetTransform(CoreTransforms.Gui);
         go.transform.localPosition = new Vector3(x, y, 5);
         return go.AddComponent<T>();

@@ -24,6 +24,7 @@ using ZalvaTor.Props.Vehicles.Cars.SimpleCar;
 using ZalvaTor.Props.Vehicles.Cars.SimpleCar.Components;
 using ZalvaTor.Tools.Timing;
 using ZalvaTor.World;
+using OpenCity.Gui.Hud.Components;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -263,6 +264,46 @@ public class EngineTests
         segments.Segments = 3;
         Assert.True(segments.transform.GetChild(2).gameObject.activeSelf);
         Assert.False(segments.transform.GetChild(3).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SlidersAndTheSteeringWheelTurnDragsIntoInputs()
+    {
+        LoadPlainLevel();
+        AccelerationSlider gas = EngineScene.AddGui<AccelerationSlider>("Gas", -4, 0, 1, 4);
+        DecelerationSlider brake = EngineScene.AddGui<DecelerationSlider>("Brake", -6, 0, 1, 4);
+        SteeringWheel wheel = EngineScene.AddGui<SteeringWheel>("Wheel", 4, 0, 3, 3);
+        Engine.Step();
+
+        Drag(gas, new Vector2(0, 144));
+        Assert.Equal(1f, gas.Input, 3);
+        Engine.SetTouch(TouchPhase.Ended, EngineScene.ScreenPoint(gas));
+        Engine.Wait(2f);
+        Assert.Equal(0f, gas.Input);
+
+        Drag(brake, new Vector2(0, 144));
+        Assert.Equal(-1f, brake.Input, 3);
+        Engine.SetTouch(TouchPhase.Ended, EngineScene.ScreenPoint(brake));
+        Engine.Step();
+
+        Vector2 centre = EngineScene.ScreenPoint(wheel);
+        Engine.SetTouch(TouchPhase.Began, centre + new Vector2(100, 0));
+        Engine.Step();
+        Engine.SetTouch(TouchPhase.Moved, centre + new Vector2(70.71f, -70.71f));
+        Engine.Step();
+        Assert.Equal(0.5f, wheel.SteeringAngle, 2);
+    }
+
+    /// <summary>
+    /// A finger that goes down on the component's centre and moves by the given pixels.
+    /// </summary>
+    private static void Drag(GuiComponent component, Vector2 by)
+    {
+        Vector2 centre = EngineScene.ScreenPoint(component);
+        Engine.SetTouch(TouchPhase.Began, centre);
+        Engine.Step();
+        Engine.SetTouch(TouchPhase.Moved, centre + by);
+        Engine.Step();
     }
 
     private static T MenuPrefab<T>(params string[] buttons) where T : Menu

@@ -1,8 +1,6 @@
 using UnityEngine;
-using ZalvaTor.Gui.Controls;
 using ZalvaTor.Gui.Hud;
 using ZalvaTor.Props.Vehicles.Cars.AdvancedCar;
-using ZalvaTor.Utils;
 using ZalvaTor.World;
 using OpenCity.Gui.Hud.Parts;
 
@@ -82,15 +80,15 @@ namespace OpenCity.World
         protected void UpdateInputKeyboard() {
 
             // Any positive axis gives full throttle; the axis magnitude is not kept.
-            if (Input.GetAxis("Vertical") > 0) {
+            if (UnityEngine.Input.GetAxis("Vertical") > 0) {
                 this.ProcessInputForward();
-            } else if (Input.GetAxis("Vertical") < 0) {
+            } else if (UnityEngine.Input.GetAxis("Vertical") < 0) {
                 this.ProcessInputBackward();
             }
             
-            if (Input.GetAxis("Horizontal") < 0) {
+            if (UnityEngine.Input.GetAxis("Horizontal") < 0) {
                 this.ProcessInputLeft();
-            } else if (Input.GetAxis("Horizontal") > 0) {
+            } else if (UnityEngine.Input.GetAxis("Horizontal") > 0) {
                 this.ProcessInputRight();
             }
         }
@@ -176,7 +174,7 @@ namespace OpenCity.World
 			// STEERING MODE: GYRO
 			//=====================================
 			this.Car.SteerInput = 0;
-			Vector3 acceleration = Input.acceleration;
+			Vector3 acceleration = UnityEngine.Input.acceleration;
 			// With the default of 45 degrees this is 0.5, so a tilt x of 0.5 gives full steering
 			// and 0.25 gives half.
 			float anmMaxConst = this.AccelerationAngleMax / 90.0f;

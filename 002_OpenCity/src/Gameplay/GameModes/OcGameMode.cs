@@ -183,7 +183,7 @@ namespace OpenCity.Gameplay.GameModes
 				var effectManager = Manager<EffectManager>.Instance;
 
 				var audioManager = Manager<AudioManager>.Instance;
-				var propHitSource = audioManager.PlayAudioOnChannel(effectManager.PropHitSound);
+				var propHitSource = audioManager.PlayAudioOnChannel(effectManager.PropHitSound, false);
 				// Random pitch between 0.8 and 1.1 keeps repeated hit sounds from sounding
 				// identical.
 				propHitSource.pitch = Random.Range(0.8f, 1.1f);

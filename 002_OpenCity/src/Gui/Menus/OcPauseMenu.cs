@@ -19,6 +19,7 @@ namespace OpenCity.Gui.Menus
         public Button buttonResume;
         public Button buttonRestart;
         public Button buttonQuit;
+        public Button buttonSound;
 
         public Button buttonInputSteeringWheel;
         public Button buttonInputArrows;
@@ -37,6 +38,7 @@ namespace OpenCity.Gui.Menus
             buttonResume.OnClicked += OnResumeClicked;
             buttonRestart.OnClicked += OnRestartClicked;
             buttonQuit.OnClicked += OnQuitClicked;
+            buttonSound.OnClicked += OnSoundClicked;
 
             buttonInputSteeringWheel.OnClicked += OnInputSteeringWheelClicked;
             buttonInputArrows.OnClicked += OnInputArrowsClicked;

@@ -14,6 +14,7 @@ namespace OpenCity.Gui.Menus
     {
         public Button ButtonBankRobberClassic;
         public Button ButtonBankRobberEasy;
+        public Button ButtonDestruction;
         public Button ButtonBack;
 
         public Mission BankRobberClassicMission;
@@ -25,6 +26,7 @@ namespace OpenCity.Gui.Menus
         {
             ButtonBankRobberClassic.OnClicked += OnBankRobberClassicClicked;
             ButtonBankRobberEasy.OnClicked += OnBankRobberEasyClicked;
+            ButtonDestruction.OnClicked += OnDestructionClicked;
             ButtonBack.OnClicked += OnBackClicked;
         }
 

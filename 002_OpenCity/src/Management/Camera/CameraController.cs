@@ -13,7 +13,11 @@ namespace OpenCity.Management.Camera
         {
             // Forwards to the shared interface, so all controllers see the same target.
             get { return this.CameraInterface.Target; }
-            set { this.CameraInterface.Target = value; }
+            set
+            {
+                this.CameraInterface.Target = value;
+                this.OnTargetChanged();
+            }
         }
         public CameraType CameraType;
 

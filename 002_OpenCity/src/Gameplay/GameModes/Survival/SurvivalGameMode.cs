@@ -106,7 +106,7 @@ namespace OpenCity.Gameplay.GameModes.Survival
 			var velocity = PlayerCar.rigidbody.velocity;
 
 			bool isGrounded = true;
-			for (byte i = 0; i < PlayerCar.WheelColliders.Length; i++)
+			for (byte i = 0; i < PlayerCar.WheelColliders.Count; i++)
 			{
 				var coll = PlayerCar.WheelColliders[i];
 				if (!coll.isGrounded)

@@ -2,6 +2,7 @@ using UnityEngine;
 using ZalvaTor.Core.Managers;
 using ZalvaTor.Gui.Components;
 using ZalvaTor.Gui.Hud.Parts;
+using ZalvaTor.Props.Vehicles.Cars.AdvancedCar;
 using OpenCity.Gui.Hud.Components;
 using OpenCity.Management;
 using OpenCity.Management.CarManagement;
@@ -208,6 +209,14 @@ namespace OpenCity.Gui.Hud.Parts
 
 		private void UpdateSpeedIndicators()
 		{
+			CarManager cm = Manager<CarManager>.Instance;
+			if (cm == null || cm.Car == null)
+				return;
+
+			AdvancedCar car = cm.Car;
+			TextSpeedKmh.text = Mathf.RoundToInt(Mathf.Abs(car.SpeedKmh)) + " km/h";
+			TextSpeedMph.text = Mathf.RoundToInt(Mathf.Abs(car.SpeedMph)) + " mph";
+			TextGear.text = car.Gear == car.ReverseGear ? "R" : (car.GearIndex + 1).ToString();
 		}
 	}
 }

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using ZalvaTor.Core.Managers;
+using ZalvaTor.Gameplay.Mission;
+using ZalvaTor.Props.Vehicles.Cars.BaseCar;
+using ZalvaTor.Props.Vehicles.Cars.SimpleCar;
+using ZalvaTor.World;
+using OpenCity.World.Streaming;
+using OpenCity.World.Streaming.Level;
+using OpenCity.World.Traffic;
+using OpenCity.World.Traffic.Roads;
+
+public class TrafficStreamingTests
+{
+    /// <summary>
+    /// A lane of the road through the given points, each node facing the next.
+    /// </summary>
+    private static Lane AddLane(Road road, params Vector3[] points)
+    {
+        Lane lane = new GameObject("Lane").AddComponent<Lane>();
+        lane.transform.parent = road.transform;
+        lane.Road = road;
+        for (int i = 0; i < points.Length; i++)
+        {
+            Transform node = new GameObject("Node" + i).transform;
+            node.parent = lane.transform;
+            node.position = points[i];
+            Vector3 ahead = i < points.Length - 1 ? points[i + 1] - points[i] : points[i] - points[i - 1];
+            node.rotation = Quaternion.LookRotation(ahead);
+        }
+        road.Lanes.Add(lane);
+        return lane;
+    }
+
+    private static Transform At(Vector3 position, float yaw)
+    {
+        Transform t = new GameObject("From").transform;
+        t.position = position;
+        t.rotation = Quaternion.Euler(0, yaw, 0);
+        return t;
+    }
+
+    [Fact]
+    public void ClosestFacingLaneIsTheNearestHeadingWithinTheAngle()
+    {
+        EngineScene.Reset(("Roads", () => { }));
+        Engine.LoadLevel("Roads");
+        Road road = new GameObject("Road").AddComponent<Road>();
+        Lane north = AddLane(road, new Vector3(0, 0, 0), new Vector3(0, 0, 50));
+        Lane south = AddLane(road, new Vector3(4, 0, 50), new Vector3(4, 0, 0));
+        Lane farNorth = AddLane(road, new Vector3(8, 0, 100), new Vector3(8, 0, 150));
+
+        Assert.Same(north, road.GetClosestFacingLane(At(new Vector3(6, 0, 10), 10), 45));
+        Assert.Same(south, road.GetClosestFacingLane(At(new Vector3(6, 0, 10), 180), 45));
+        Assert.Null(road.GetClosestFacingLane(At(new Vector3(6, 0, 10), 90), 45));
+        Assert.Same(farNorth, road.GetClosestFacingLane(At(new Vector3(8, 0, 90), 0), 45));
+    }
+
+    [Fact]
+    public void ACarAtItsLaneEndTurnsThroughTheIntersectionOntoTheNextRoad()
+    {
+        Lane first = null, next = null, back = null;
+        SimpleCar taxi = TrafficCar("Taxi");
+        EngineScene.Reset(("Roads", () =>
+        {
+            Road main = new GameObject("Main").AddComponent<Road>(), side = new GameObject("Side").AddComponent<Road>();
+            first = AddLane(main, new Vector3(0, 0, 0), new Vector3(0, 0, 20));
+            back = AddLane(side, new Vector3(30, 0, 24), new Vector3(6, 0, 24));
+            next = AddLane(side, new Vector3(6, 0, 26), new Vector3(30, 0, 26));
+            Intersection crossing = new GameObject("Crossing").AddComponent<Intersection>();
+            crossing.ConnectingRoads = new List<Road> { main, side };
+            first.ConnectedIntersection = crossing;
+            TrafficManager traffic = EngineScene.SceneManager<TrafficManager>();
+            traffic.Roads = new List<Road> { main, side };
+            EngineScene.AddAwesomeScene(EngineScene.SceneManager<WorldManager>(), traffic);
+        }));
+        Engine.LoadLevel("Roads");
+
+        CivilianCarAI driver = ((SimpleCar)Object.Instantiate(taxi, new Vector3(0, 0, 1), Quaternion.identity)).GetComponent<CivilianCarAI>();
+        Engine.Step();
+        Assert.Same(first, driver.Lane);
+        Assert.Same(first.GetNode(1), driver.Target);
+        Engine.Wait(3f);
+        Assert.Same(next, driver.Lane);
+        Assert.Equal(0, driver.LaneNodeIndex);
+        Assert.NotSame(back, driver.Lane);
+    }
+
+    private static SimpleCar TrafficCar(string name)
+    {
+        SimpleCar car = EngineScene.Car<SimpleCar>(name);
+        Engine.Asset(() =>
+        {
+            car.ProcessInput = false;
+            car.MaxSpeedKmh = 30;
+            car.MotorForce = 0.5f;
+            car.FrictionCurve = new AnimationCurve(new Keyframe(0, 0.2f), new Keyframe(1, 0.2f));
+            return car.gameObject.AddComponent<CivilianCarAI>();
+        });
+        return car;
+    }
+
+    [Fact]
+    public void SpawnJobsKeepTheirCountAwayFromThePlayerAfterTheDelay()
+    {
+        Road road = null;
+        EngineScene.Reset(("Roads", () =>
+        {
+            road = new GameObject("Road").AddComponent<Road>();
+            AddLane(road, new Vector3(0, 0, 0), new Vector3(0, 0, 100), new Vector3(0, 0, 200));
+            TrafficManager traffic = EngineScene.SceneManager<TrafficManager>();
+            traffic.Roads = new List<Road> { road };
+            traffic.StartDelay = 1f;
+            EngineScene.AddAwesomeScene(EngineScene.SceneManager<WorldManager>(), traffic);
+        }));
+        Engine.LoadLevel("Roads");
+        WorldManager.Instance.AddPlayer<Player>();
+        TrafficSpawnJob job = new TrafficSpawnJob { CarCount = 2, SpawnInterval = 0.1f };
+        job.CarPrefabs.Add(TrafficCar("Taxi"));
+        List<Car> spawned = new List<Car>();
+        TrafficManager traffic = TrafficManager.Instance;
+        traffic.RegisterSpawnJob(job).OnCarSpawned += spawned.Add;
+
+        Engine.Wait(0.5f);
+        Assert.Empty(spawned);
+        Engine.Wait(1f);
+        Assert.Equal(2, spawned.Count);
+        Assert.All(spawned, car => Assert.True(car.transform.position.z >= 100));
+
+        traffic.DestroyCar(spawned[0]);
+        Engine.Wait(0.5f);
+        Assert.Equal(3, spawned.Count);
+        Assert.True(spawned[0] == null);
+    }
+
+    [Fact]
+    public void ChunkLevelPutsItsNamedChunksOnTheGridAndTellsOnceWhenTheyAreIn()
+    {
+        GameObject straight = Engine.Asset(() => new GameObject("Straight")), cross = Engine.Asset(() => new GameObject("Cross"));
+        Mission mission = Engine.Asset(() => new GameObject("Drive").AddComponent<Mission>());
+        mission.Level = new TextAsset("50\nStraight . Cross\nCross Straight\n");
+        EngineScene.Reset(("City", () =>
+        {
+            ChunkStreamingManager streaming = EngineScene.SceneManager<ChunkStreamingManager>();
+            streaming.ChunkPrefabs = new List<GameObject> { straight, cross };
+            EngineScene.AddAwesomeScene(streaming);
+        }));
+        MissionManager.SetMission(mission, true);
+        Engine.LoadLevel("City");
+        int loaded = 0;
+        ChunkStreamingManager.Instance.OnChunksLoaded += () => loaded++;
+
+        ChunkLevel level = ChunkStreamingManager.Instance.Level;
+        Assert.Equal(new Vector3(75, 0, 100), level.GetWorldPosition(new Vector2(1.5f, 2)));
+        List<Vector3> crosses = new List<Vector3>();
+        foreach (Transform chunk in ChunkStreamingManager.Instance.transform)
+        {
+            if (chunk.name == "Cross(Clone)")
+                crosses.Add(chunk.position);
+        }
+        Assert.Equal(new[] { new Vector3(100, 0, 0), new Vector3(0, 0, 50) }, crosses);
+        Assert.Equal(4, ChunkStreamingManager.Instance.transform.childCount);
+
+        Assert.Equal(0, loaded);
+        Engine.Wait(0.2f);
+        Assert.Equal(1, loaded);
+    }
+}

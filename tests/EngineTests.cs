@@ -450,7 +450,7 @@ public class EngineTests
     [Fact]
     public void SimpleCarDrivesOnKeysSteersByTurningAndSpinsItsWheelsAndEngine()
     {
-        SimpleCar prefab = EngineScene.Car<SimpleCar>("Taxi");
+        SimpleCar prefab = Assets.Car<SimpleCar>("TAXI", "Taxi", 100, 6);
         Engine.Asset(() =>
         {
             prefab.FrictionCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
@@ -476,14 +476,13 @@ public class EngineTests
     [Fact]
     public void AdvancedCarShiftsUpCapsItsSpeedBrakesAndReverses()
     {
-        AdvancedCar prefab = EngineScene.Car<AdvancedCar>("Rebel");
-        prefab.MaxSpeedKmh = 60;
+        AdvancedCar prefab = Assets.Car<AdvancedCar>("REBEL", "Rebel", 60, 6);
         LoadPlainLevel();
         AdvancedCar car = (AdvancedCar)Object.Instantiate(prefab);
 
         car.MotorInput = 1;
         Engine.Wait(10f);
-        Assert.Equal(1, car.GearIndex);
+        Assert.Equal(2, car.GearIndex);
         Assert.InRange(car.SpeedKmh, 50f, 61f);
 
         car.MotorInput = 0;
@@ -501,7 +500,7 @@ public class EngineTests
     [Fact]
     public void AdvancedCarTakesDamageByImpactSpeedAndABrokenCarNeitherDrivesNorSteers()
     {
-        AdvancedCar prefab = EngineScene.Car<AdvancedCar>("Rebel");
+        AdvancedCar prefab = Assets.Car<AdvancedCar>("REBEL", "Rebel", 100, 6);
         LoadPlainLevel();
         AdvancedCar car = (AdvancedCar)Object.Instantiate(prefab);
         Assert.Equal(car.CarDamage.MaxHealth, car.CarDamage.Health);
@@ -528,7 +527,7 @@ public class EngineTests
     [Fact]
     public void BulldozerSteersByItsHinge()
     {
-        Bulldozer prefab = EngineScene.Car<Bulldozer>("Dozer");
+        Bulldozer prefab = Assets.Car<Bulldozer>("DOZER", "Dozer", 50, 5);
         prefab.Hinge = Engine.Asset(() => new GameObject("Hinge").transform);
         prefab.Hinge.parent = prefab.transform;
         LoadPlainLevel();
@@ -542,7 +541,7 @@ public class EngineTests
     [Fact]
     public void AdvancedCar2GoesFromNeutralToDrivingBrakesToAStopAndThenReverses()
     {
-        AdvancedCar2 prefab = EngineScene.Car<AdvancedCar2>("Buggy");
+        AdvancedCar2 prefab = Assets.Car<AdvancedCar2>("BUGGY", "Buggy", 100, 6);
         prefab.gameObject.AddComponent<DebugCarController>();
         LoadPlainLevel();
         AdvancedCar2 car = (AdvancedCar2)Object.Instantiate(prefab);

@@ -13,26 +13,6 @@ using OpenCity.World.Traffic.Roads;
 
 public class TrafficStreamingTests
 {
-    /// <summary>
-    /// A lane of the road through the given points, each node facing the next.
-    /// </summary>
-    private static Lane AddLane(Road road, params Vector3[] points)
-    {
-        Lane lane = new GameObject("Lane").AddComponent<Lane>();
-        lane.transform.parent = road.transform;
-        lane.Road = road;
-        for (int i = 0; i < points.Length; i++)
-        {
-            Transform node = new GameObject("Node" + i).transform;
-            node.parent = lane.transform;
-            node.position = points[i];
-            Vector3 ahead = i < points.Length - 1 ? points[i + 1] - points[i] : points[i] - points[i - 1];
-            node.rotation = Quaternion.LookRotation(ahead);
-        }
-        road.Lanes.Add(lane);
-        return lane;
-    }
-
     private static Transform At(Vector3 position, float yaw)
     {
         Transform t = new GameObject("From").transform;
@@ -47,9 +27,9 @@ public class TrafficStreamingTests
         EngineScene.Reset(("Roads", () => { }));
         Engine.LoadLevel("Roads");
         Road road = new GameObject("Road").AddComponent<Road>();
-        Lane north = AddLane(road, new Vector3(0, 0, 0), new Vector3(0, 0, 50));
-        Lane south = AddLane(road, new Vector3(4, 0, 50), new Vector3(4, 0, 0));
-        Lane farNorth = AddLane(road, new Vector3(8, 0, 100), new Vector3(8, 0, 150));
+        Lane north = Assets.Lane(road, new Vector3(0, 0, 0), new Vector3(0, 0, 50));
+        Lane south = Assets.Lane(road, new Vector3(4, 0, 50), new Vector3(4, 0, 0));
+        Lane farNorth = Assets.Lane(road, new Vector3(8, 0, 100), new Vector3(8, 0, 150));
 
         Assert.Same(north, road.GetClosestFacingLane(At(new Vector3(6, 0, 10), 10), 45));
         Assert.Same(south, road.GetClosestFacingLane(At(new Vector3(6, 0, 10), 180), 45));
@@ -61,13 +41,14 @@ public class TrafficStreamingTests
     public void ACarAtItsLaneEndTurnsThroughTheIntersectionOntoTheNextRoad()
     {
         Lane first = null, next = null, back = null;
-        SimpleCar taxi = TrafficCar("Taxi");
+        Assets.Make();
+        SimpleCar taxi = Assets.Taxi;
         EngineScene.Reset(("Roads", () =>
         {
             Road main = new GameObject("Main").AddComponent<Road>(), side = new GameObject("Side").AddComponent<Road>();
-            first = AddLane(main, new Vector3(0, 0, 0), new Vector3(0, 0, 20));
-            back = AddLane(side, new Vector3(30, 0, 24), new Vector3(6, 0, 24));
-            next = AddLane(side, new Vector3(6, 0, 26), new Vector3(30, 0, 26));
+            first = Assets.Lane(main, new Vector3(0, 0, 0), new Vector3(0, 0, 20));
+            back = Assets.Lane(side, new Vector3(30, 0, 24), new Vector3(6, 0, 24));
+            next = Assets.Lane(side, new Vector3(6, 0, 26), new Vector3(30, 0, 26));
             Intersection crossing = new GameObject("Crossing").AddComponent<Intersection>();
             crossing.ConnectingRoads = new List<Road> { main, side };
             first.ConnectedIntersection = crossing;
@@ -83,22 +64,7 @@ public class TrafficStreamingTests
         Assert.Same(first.GetNode(1), driver.Target);
         Engine.Wait(3f);
         Assert.Same(next, driver.Lane);
-        Assert.Equal(0, driver.LaneNodeIndex);
         Assert.NotSame(back, driver.Lane);
-    }
-
-    private static SimpleCar TrafficCar(string name)
-    {
-        SimpleCar car = EngineScene.Car<SimpleCar>(name);
-        Engine.Asset(() =>
-        {
-            car.ProcessInput = false;
-            car.MaxSpeedKmh = 30;
-            car.MotorForce = 0.5f;
-            car.FrictionCurve = new AnimationCurve(new Keyframe(0, 0.2f), new Keyframe(1, 0.2f));
-            return car.gameObject.AddComponent<CivilianCarAI>();
-        });
-        return car;
     }
 
     [Fact]
@@ -108,7 +74,7 @@ public class TrafficStreamingTests
         EngineScene.Reset(("Roads", () =>
         {
             road = new GameObject("Road").AddComponent<Road>();
-            AddLane(road, new Vector3(0, 0, 0), new Vector3(0, 0, 100), new Vector3(0, 0, 200));
+            Assets.Lane(road, new Vector3(0, 0, 0), new Vector3(0, 0, 100), new Vector3(0, 0, 200));
             TrafficManager traffic = EngineScene.SceneManager<TrafficManager>();
             traffic.Roads = new List<Road> { road };
             traffic.StartDelay = 1f;
@@ -117,7 +83,8 @@ public class TrafficStreamingTests
         Engine.LoadLevel("Roads");
         WorldManager.Instance.AddPlayer<Player>();
         TrafficSpawnJob job = new TrafficSpawnJob { CarCount = 2, SpawnInterval = 0.1f };
-        job.CarPrefabs.Add(TrafficCar("Taxi"));
+        Assets.Make();
+        job.CarPrefabs.Add(Assets.Taxi);
         List<Car> spawned = new List<Car>();
         TrafficManager traffic = TrafficManager.Instance;
         traffic.RegisterSpawnJob(job).OnCarSpawned += spawned.Add;

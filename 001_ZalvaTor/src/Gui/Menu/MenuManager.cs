@@ -112,7 +112,7 @@ namespace ZalvaTor.Gui.Menu {
 		}
 		
 		public void ActivatePauseMenu() {
-			ActivateMenu(PauseMenu.GetType());
+			ActivateMenu(PauseMenu != null ? GetMenu(PauseMenu.GetType()) : null);
 		}
 
 		public Menu DeactivateMenu() {			

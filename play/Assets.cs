@@ -47,7 +47,8 @@ public static class Assets
     public static CarDatabase CarDatabase;
     public static AdvancedCar Rebel, Viper;
     public static Bulldozer Dozer;
-    public static SimpleCar Taxi, Police;
+    public static SimpleCar Taxi;
+    public static AdvancedCar Police;
     public static MissionDatabase MissionDatabase;
     public static Mission BankRobberClassic, BankRobberEasy, Destruction, Survival, Retrieval;
     public static AchievementDatabase Achievements;
@@ -137,7 +138,7 @@ public static class Assets
 
         Crate = new GameObject("Crate");
         Crate.layer = LayerMask.NameToLayer("Props");
-        Crate.AddComponent<Rigidbody>().mass = 20;
+        Crate.AddComponent<Rigidbody>().mass = 30;
         Crate.AddComponent<MeshFilter>().sharedMesh = Box(1.5f, 1.5f, 1.5f);
         Crate.AddComponent<MeshRenderer>();
         Crate.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1.5f, 1.5f);
@@ -154,6 +155,11 @@ public static class Assets
     /// </summary>
     public static T Car<T>(string id, string name, float maxSpeedKmh, float motorForce) where T : Car
     {
+        return Car<T>(id, name, maxSpeedKmh, motorForce, 1200);
+    }
+
+    private static T Car<T>(string id, string name, float maxSpeedKmh, float motorForce, float mass) where T : Car
+    {
         return Engine.Asset(() =>
         {
             GameObject go = new GameObject(name);
@@ -163,6 +169,7 @@ public static class Assets
             mesh.sharedMesh = Box(2, 1.5f, 4);
             go.AddComponent<MeshRenderer>();
             T car = go.AddComponent<T>();
+            car.rigidbody.mass = mass;
             car.ID = id;
             car.MaxSpeedKmh = maxSpeedKmh;
             car.MotorForce = motorForce;
@@ -189,9 +196,9 @@ public static class Assets
                     new Gear { Acceleration = 1.5f, MinSpeed = maxSpeedKmh * 0.3f, MaxSpeed = maxSpeedKmh * 0.8f },
                     new Gear { Acceleration = 1f, MinSpeed = maxSpeedKmh * 0.7f, MaxSpeed = maxSpeedKmh * 1.2f }
                 };
-                advanced.ReverseGear = new Gear { Acceleration = 1f, MinSpeed = -maxSpeedKmh * 0.3f, MaxSpeed = 0 };
+                advanced.ReverseGear = new Gear { Acceleration = 1f, MinSpeed = 0, MaxSpeed = -maxSpeedKmh * 0.3f };
                 AdvancedCarDamage damage = go.AddComponent<AdvancedCarDamage>();
-                damage.DamagePerImpactSpeed = 0.25f;
+                damage.DamagePerImpactSpeed = 2f;
                 AdvancedCarVisuals visuals = go.AddComponent<AdvancedCarVisuals>();
                 visuals.HoodCameraTransform = Child(go.transform, "Hood", 0, 1.1f, 0.8f).transform;
                 visuals.Colliders = new Collider[] { body };
@@ -226,8 +233,13 @@ public static class Assets
         Stats(Rebel, 3, 3, 2, 2);
         Viper = Car<AdvancedCar>("VIPER_002", "Viper", 130, 8);
         Stats(Viper, 4, 4, 2, 1);
-        Dozer = Car<Bulldozer>("BULLDOZER_003", "Bulldozer", 50, 5);
-        Dozer.Hinge = Child(Dozer.transform, "Hinge", 0, 0.5f, 1.5f).transform;
+        Dozer = Car<Bulldozer>("BULLDOZER_003", "Bulldozer", 50, 5, 4000);
+        Dozer.Hinge = Child(Dozer.transform, "Hinge", 0, 0, 0.5f).transform;
+        for (int i = 0; i < 2; i++)
+        {
+            Dozer.WheelAnchors[i].parent = Dozer.Hinge;
+            Dozer.WheelColliders[i].transform.parent = Dozer.Hinge;
+        }
         Dozer.GetComponent<AdvancedCarDamage>().MaxHealth = 300;
         Stats(Dozer, 1, 1, 5, 5);
         CarDatabase = ScriptableObject.CreateInstance<CarDatabase>();
@@ -235,10 +247,10 @@ public static class Assets
 
         Taxi = TrafficCar("TAXI", "Taxi", 40);
         Taxi.gameObject.AddComponent<CivilianCarAI>();
-        Police = TrafficCar("POLICE", "Police", 80);
+        Police = Car<AdvancedCar>("POLICE", "Police", 100, 6);
     }
 
-    private static TrafficSpawnJob Job(SimpleCar car, int count, float interval)
+    private static TrafficSpawnJob Job(Car car, int count, float interval)
     {
         TrafficSpawnJob job = new TrafficSpawnJob { CarCount = count, SpawnInterval = interval };
         job.CarPrefabs.Add(car);
@@ -297,21 +309,22 @@ public static class Assets
     private static void MakeMissions()
     {
         TextAsset city = new TextAsset("100\nBlock Block Block\nBlock Park Block\nBlock Park Block\nBlock Block Block\n");
-        Vector3 westRoadStart = new Vector3(2, 0, 10);
+        Vector3 westRoadStart = new Vector3(0, 0, 10);
 
         BankRobberGameMode robber = Mode<BankRobberGameMode>("BankRobberGameMode",
             TextHud<BankRobberHudPart>("BankRobberHudPart", "TextBestTime"), ResultMenu<BankRobberResultMenu>("BankRobberResultMenu"), westRoadStart, 0);
         robber.PoliceSpawnJob = Job(Police, 1, 5f);
-        robber.WaypointPositions = new[] { new Vector2(0.02f, 1f), new Vector2(0.02f, 2f) };
+        robber.WaypointPositions = new[] { new Vector2(0, 1f), new Vector2(0, 2f) };
         Transform finish = Child(robber.transform, "FinishZone", 0, 0).transform;
         finish.gameObject.AddComponent<BoxCollider>().size = new Vector3(20, 6, 20);
         robber.FinishZone = finish.gameObject.AddComponent<FinishZone>();
-        robber.FinishZonePosition = new Vector2(0.02f, 2.9f);
+        robber.FinishZonePosition = new Vector2(0, 2.9f);
 
         DestructionGameMode destruction = Mode<DestructionGameMode>("DestructionGameMode",
             TextHud<DestructionHudPart>("DestructionHudPart", "TextScore", "TextHighScore", "TextScoreBuffer"),
-            ResultMenu<DestructionResultMenu>("DestructionResultMenu"), new Vector3(10, 0, -2), 90);
-        destruction.TargetScore = 300;
+            ResultMenu<DestructionResultMenu>("DestructionResultMenu"), new Vector3(10, 0, 0), 90);
+        destruction.TargetScore = 200;
+        destruction.HealthMultiplier = 1;
         destruction.PoliceSpawnJob = Job(Police, 1, 10f);
         ScoreText scoreText = Root<ScoreText>("ScoreText");
         scoreText.TextMesh = scoreText.GetComponent<TextMesh>();
@@ -325,12 +338,12 @@ public static class Assets
         RetrievalGameMode retrieval = Mode<RetrievalGameMode>("RetrievalGameMode",
             TextHud<RetrievalHudPart>("RetrievalHudPart", "TextBestTime"), ResultMenu<RetrievalResultMenu>("RetrievalResultMenu"), westRoadStart, 0);
         retrieval.PickupPrefab = Zone("Pickup");
-        retrieval.PickupPosition = new Vector2(0.02f, 1.5f);
+        retrieval.PickupPosition = new Vector2(0, 1.5f);
         retrieval.DropoffPrefab = Zone("Dropoff");
-        retrieval.DropoffPosition = new Vector2(-0.02f, 0.3f);
+        retrieval.DropoffPosition = new Vector2(-0.2f, 0.1f);
         retrieval.WaypointPrefab = Root<RetrievalWaypoint>("WaypointMarker");
-        retrieval.WaypointToTarget = new[] { new Vector2(0.02f, 0.8f) };
-        retrieval.WaypointsToDropoff = new[] { new Vector2(-0.02f, 1f) };
+        retrieval.WaypointToTarget = new[] { new Vector2(0, 0.8f) };
+        retrieval.WaypointsToDropoff = new[] { new Vector2(0, 0.8f), new Vector2(0, 0.3f) };
 
         BankRobberEasy = Mission("Bank robber easy", "BANKROBBER_EASY", robber, Difficulty.Low, city);
         BankRobberClassic = Mission("Bank robber classic", "BANKROBBER_CLASSIC", robber, Difficulty.Medium, city);

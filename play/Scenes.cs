@@ -106,8 +106,8 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A ring of four roads round the blocks, two lanes each way with traffic on the right, and a
-    /// crossing at each corner joining the two roads that meet there.
+    /// A ring of four roads round the blocks, a lane each way with traffic on the right of a wide
+    /// middle, and a crossing at each corner joining the two roads that meet there.
     /// </summary>
     private static List<Road> Roads()
     {
@@ -140,7 +140,7 @@ public static class Scenes
     private static Vector3[] LanePoints(Vector3 from, Vector3 to)
     {
         Vector3 direction = (to - from).normalized;
-        Vector3 right = new Vector3(direction.z, 0, -direction.x) * 2;
+        Vector3 right = new Vector3(direction.z, 0, -direction.x) * 4;
         float length = Vector3.Distance(from, to) - 12;
         int count = Mathf.FloorToInt(length / 50) + 2;
         Vector3[] points = new Vector3[count];
@@ -150,17 +150,18 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Crates on the south road, where destruction starts, and along the other roads' sides.
+    /// Crates in the middle of the south road, where destruction starts, and along the other
+    /// roads' sides.
     /// </summary>
     private static void Props()
     {
         List<Vector3> places = new List<Vector3>();
         for (int i = 0; i < 6; i++)
-            places.Add(new Vector3(40 + i * 12, 0.5f, -2));
+            places.Add(new Vector3(40 + i * 12, 0.5f, 0));
         for (int i = 0; i < 5; i++)
-            places.Add(new Vector3(-7, 0.5f, 40 + i * 50));
+            places.Add(new Vector3(-9, 0.5f, 40 + i * 50));
         for (int i = 0; i < 4; i++)
-            places.Add(new Vector3(30 + i * 40, 0.5f, 307));
+            places.Add(new Vector3(30 + i * 40, 0.5f, 309));
         foreach (Vector3 place in places)
             Object.Instantiate(Assets.Crate, place, Quaternion.identity);
     }

@@ -85,26 +85,4 @@ static class EngineScene
         go.transform.localPosition = new Vector3(x, y, 5);
         return go.AddComponent<T>();
     }
-
-    /// <summary>
-    /// The screen point of a GUI component's centre through the GUI camera.
-    /// </summary>
-    public static Vector2 ScreenPoint(Component component)
-    {
-        Camera gui = GuiManager.Instance.GuiCamera;
-        return gui.WorldToScreenPoint(component.collider.bounds.center);
-    }
-
-    public static void Tap(Vector2 at) { Tap(at, at); }
-
-    /// <summary>
-    /// A finger that goes down at one point and lifts at another, a frame each.
-    /// </summary>
-    public static void Tap(Vector2 down, Vector2 up)
-    {
-        Engine.SetTouch(TouchPhase.Began, down);
-        Engine.Step();
-        Engine.SetTouch(TouchPhase.Ended, up);
-        Engine.Step();
-    }
 }

@@ -206,17 +206,28 @@ public class EngineTests
         ClickCounter counter = new GameObject("Counter").AddComponent<ClickCounter>();
         counter.Input = "Gas";
 
-        Engine.SetTouch(TouchPhase.Began, EngineScene.ScreenPoint(gas));
+        Engine.SetTouch(TouchPhase.Began, Device.ScreenPoint(gas.collider));
         Engine.Step();
         Engine.Step();
         Assert.True(InputManager.Instance.IsDown("Gas"));
         Assert.Equal(1, counter.Clicks);
 
-        Engine.SetTouch(TouchPhase.Ended, EngineScene.ScreenPoint(gas));
+        Engine.SetTouch(TouchPhase.Ended, Device.ScreenPoint(gas.collider));
         Engine.Step();
         Assert.False(InputManager.Instance.IsDown("Gas"));
         Assert.False(InputManager.Instance.IsDown("Brake"));
         Assert.Equal(1, counter.Clicks);
+    }
+
+    /// <summary>
+    /// A finger that goes down at one point and lifts at another, a frame each.
+    /// </summary>
+    private static void PressAndLift(Vector2 down, Vector2 up)
+    {
+        Engine.SetTouch(TouchPhase.Began, down);
+        Engine.Step();
+        Engine.SetTouch(TouchPhase.Ended, up);
+        Engine.Step();
     }
 
     [Fact]
@@ -230,21 +241,21 @@ public class EngineTests
         ok.OnPressedUp += s => ups++;
         cancel.OnClicked += s => cancelClicks++;
 
-        Engine.SetTouch(TouchPhase.Began, EngineScene.ScreenPoint(ok));
+        Engine.SetTouch(TouchPhase.Began, Device.ScreenPoint(ok.collider));
         Engine.Step();
         Assert.True(ok.IsDown);
-        Engine.SetTouch(TouchPhase.Ended, EngineScene.ScreenPoint(ok));
+        Engine.SetTouch(TouchPhase.Ended, Device.ScreenPoint(ok.collider));
         Engine.Step();
         Assert.False(ok.IsDown);
         Assert.Equal(1, clicks);
 
-        EngineScene.Tap(EngineScene.ScreenPoint(ok), EngineScene.ScreenPoint(cancel));
+        PressAndLift(Device.ScreenPoint(ok.collider), Device.ScreenPoint(cancel.collider));
         Assert.Equal(1, clicks);
         Assert.Equal(0, cancelClicks);
         Assert.Equal(2, downs);
         Assert.Equal(2, ups);
 
-        EngineScene.Tap(EngineScene.ScreenPoint(cancel), EngineScene.ScreenPoint(ok));
+        PressAndLift(Device.ScreenPoint(cancel.collider), Device.ScreenPoint(ok.collider));
         Assert.Equal(1, clicks);
         Assert.Equal(2, downs);
     }
@@ -277,16 +288,16 @@ public class EngineTests
 
         Drag(gas, new Vector2(0, 144));
         Assert.Equal(1f, gas.Input, 3);
-        Engine.SetTouch(TouchPhase.Ended, EngineScene.ScreenPoint(gas));
+        Engine.SetTouch(TouchPhase.Ended, Device.ScreenPoint(gas.collider));
         Engine.Wait(2f);
         Assert.Equal(0f, gas.Input);
 
         Drag(brake, new Vector2(0, 144));
         Assert.Equal(-1f, brake.Input, 3);
-        Engine.SetTouch(TouchPhase.Ended, EngineScene.ScreenPoint(brake));
+        Engine.SetTouch(TouchPhase.Ended, Device.ScreenPoint(brake.collider));
         Engine.Step();
 
-        Vector2 centre = EngineScene.ScreenPoint(wheel);
+        Vector2 centre = Device.ScreenPoint(wheel.collider);
         Engine.SetTouch(TouchPhase.Began, centre + new Vector2(100, 0));
         Engine.Step();
         Engine.SetTouch(TouchPhase.Moved, centre + new Vector2(70.71f, -70.71f));
@@ -299,7 +310,7 @@ public class EngineTests
     /// </summary>
     private static void Drag(GuiComponent component, Vector2 by)
     {
-        Vector2 centre = EngineScene.ScreenPoint(component);
+        Vector2 centre = Device.ScreenPoint(component.collider);
         Engine.SetTouch(TouchPhase.Began, centre);
         Engine.Step();
         Engine.SetTouch(TouchPhase.Moved, centre + by);
@@ -350,13 +361,13 @@ public class EngineTests
         Assert.True(AwesomeCore.Instance.IsPaused);
         Assert.Equal(0f, AudioManager.Instance.Volume);
 
-        EngineScene.Tap(EngineScene.ScreenPoint(paused.buttonResume));
+        Device.Tap(Device.ScreenPoint(paused.buttonResume.collider));
         Assert.Same(shown, manager.ActiveMenu);
         Assert.True(shown.gameObject.activeSelf);
         Assert.False(AwesomeCore.Instance.IsPaused);
         Assert.Equal(1f, AudioManager.Instance.Volume);
 
-        EngineScene.Tap(EngineScene.ScreenPoint(shown.buttonPlay));
+        Device.Tap(Device.ScreenPoint(shown.buttonPlay.collider));
         Assert.Equal("LoadingTheCity", AwesomeCore.PendingScene);
 
         Engine.PressKey(KeyCode.Escape);
@@ -511,7 +522,7 @@ public class EngineTests
         wall.transform.position = new Vector3(0, 0, 4);
         car.rigidbody.velocity = new Vector3(0, 0, 20);
         Engine.Wait(0.1f);
-        Assert.Equal(20f * car.CarDamage.DamagePerImpactSpeed, damage, 3);
+        Assert.InRange(damage, 19.5f * car.CarDamage.DamagePerImpactSpeed, 20f * car.CarDamage.DamagePerImpactSpeed);
         Assert.Equal(car.CarDamage.MaxHealth - damage, car.CarDamage.Health, 3);
 
         car.rigidbody.velocity = Vector3.zero;

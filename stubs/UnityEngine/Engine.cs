@@ -381,16 +381,38 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Awake for the behaviours of the object and its active children first, then OnEnable
+        /// for them, so a behaviour enabled can use its children.
+        /// </summary>
         private static void WakeObject(GameObject go)
+        {
+            List<MonoBehaviour> woken = new List<MonoBehaviour>();
+            AwakeTree(go, woken);
+            foreach (MonoBehaviour behaviour in woken)
+                Wake(behaviour);
+        }
+
+        private static void AwakeTree(GameObject go, List<MonoBehaviour> woken)
         {
             if (go.state != GameObject.State.Live)
                 return;
             foreach (Component c in go.components.ToArray())
-                Wake(c);
+            {
+                MonoBehaviour behaviour = c as MonoBehaviour;
+                if (behaviour == null || behaviour.destroyed || !go.activeInHierarchy)
+                    continue;
+                if (!behaviour.awoken)
+                {
+                    behaviour.awoken = true;
+                    Send(behaviour, "Awake");
+                }
+                woken.Add(behaviour);
+            }
             foreach (Transform child in go.transform)
             {
                 if (!go.destroyed && go.activeInHierarchy && child.gameObject.activeSelf)
-                    WakeObject(child.gameObject);
+                    AwakeTree(child.gameObject, woken);
             }
         }
 

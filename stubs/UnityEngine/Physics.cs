@@ -1,7 +1,8 @@
 // Stand-in for the game engine's physics: rigid bodies that move by their velocity on a flat world
 // without gravity, box colliders whose overlaps send collision and trigger messages, wheel
-// colliders that roll a body where they point, and raycasts. No solver: bodies pass through each
-// other. Plain C#, written from the project's callers; the step itself runs from Engine.cs.
+// colliders that roll a body where they point, and raycasts. No solver: two bodies that touch
+// only stop closing in on each other. Plain C#, written from the project's callers; the step
+// itself runs from Engine.cs.
 using System;
 using System.Collections.Generic;
 
@@ -202,20 +203,23 @@ namespace UnityEngine
                     body.transform.rotation = Quaternion.Euler(spin) * body.transform.rotation;
             }
 
-            HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+            Dictionary<(Collider, Collider), Vector3> now = new Dictionary<(Collider, Collider), Vector3>();
+            Rigidbody[] bodies = boxes.ConvertAll(box => box.attachedRigidbody).ToArray();
+            Bounds[] extents = boxes.ConvertAll(box => box.bounds).ToArray();
             for (int i = 0; i < boxes.Count; i++)
             {
-                Rigidbody a = boxes[i].attachedRigidbody;
+                Rigidbody a = bodies[i];
                 for (int j = i + 1; j < boxes.Count; j++)
                 {
-                    Rigidbody b = boxes[j].attachedRigidbody;
-                    if ((a == null && b == null) || a == b || !Overlap(boxes[i], boxes[j]))
+                    Rigidbody b = bodies[j];
+                    Vector3 normal;
+                    if ((a == null && b == null) || a == b || Apart(extents[i], extents[j]) || !Overlap(boxes[i], boxes[j], out normal))
                         continue;
-                    now.Add((boxes[i], boxes[j]));
+                    now[(boxes[i], boxes[j])] = normal;
                 }
             }
 
-            foreach ((Collider, Collider) pair in now)
+            foreach ((Collider, Collider) pair in now.Keys)
             {
                 bool trigger = pair.Item1.isTrigger || pair.Item2.isTrigger;
                 bool began = !touching.Contains(pair);
@@ -226,15 +230,15 @@ namespace UnityEngine
                 }
                 else if (!trigger)
                 {
-                    Contact(pair.Item1, pair.Item2, began ? "OnCollisionEnter" : "OnCollisionStay");
+                    Contact(pair.Item1, pair.Item2, began ? "OnCollisionEnter" : "OnCollisionStay", now[pair]);
                 }
             }
             foreach ((Collider, Collider) pair in touching)
             {
-                if (!now.Contains(pair) && !pair.Item1.isTrigger && !pair.Item2.isTrigger && pair.Item1 && pair.Item2)
-                    Contact(pair.Item1, pair.Item2, "OnCollisionExit");
+                if (!now.ContainsKey(pair) && !pair.Item1.isTrigger && !pair.Item2.isTrigger && pair.Item1 && pair.Item2)
+                    Contact(pair.Item1, pair.Item2, "OnCollisionExit", (pair.Item1.bounds.center - pair.Item2.bounds.center).normalized);
             }
-            touching = now;
+            touching = new HashSet<(Collider, Collider)>(now.Keys);
         }
 
         private static IEnumerable<Rigidbody> Bodies()
@@ -248,8 +252,19 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Sideways acceleration the wheels' grip allows, in m/s².
+        /// </summary>
+        private const float WheelGrip = 10f;
+
+        /// <summary>
+        /// How fast rolling wheels slow their body down, in m/s².
+        /// </summary>
+        private const float RollingResistance = 0.5f;
+
+        /// <summary>
         /// A body on wheel colliders goes where its wheels point: its sideways velocity is dropped
-        /// and it turns by the steered wheels' angle over its wheelbase.
+        /// and it turns by the steered wheels' angle over its wheelbase, no faster than the grip
+        /// allows at its speed, while rolling slows it a little.
         /// </summary>
         private static void Roll(Rigidbody body, float dt)
         {
@@ -258,6 +273,7 @@ namespace UnityEngine
                 return;
             Transform t = body.transform;
             float speed = Vector3.Dot(body.velocity, t.forward);
+            speed -= Math.Sign(speed) * Math.Min(Math.Abs(speed), RollingResistance * dt);
             float minZ = float.MaxValue, maxZ = float.MinValue, steer = 0;
             int steered = 0;
             foreach (Component wheel in wheels)
@@ -265,7 +281,7 @@ namespace UnityEngine
                 Vector3 local = Quaternion.Inverse(t.rotation) * (wheel.transform.position - t.position);
                 minZ = Math.Min(minZ, local.z);
                 maxZ = Math.Max(maxZ, local.z);
-                float yaw = wheel.transform.localRotation.eulerAngles.y;
+                float yaw = (Quaternion.Inverse(t.rotation) * wheel.transform.rotation).eulerAngles.y;
                 yaw = yaw > 180 ? yaw - 360 : yaw;
                 if (Math.Abs(yaw) > 0.01f)
                 {
@@ -276,43 +292,66 @@ namespace UnityEngine
             float wheelbase = maxZ - minZ;
             if (steered > 0 && wheelbase > 0.01f)
             {
-                float turn = speed * (float)Math.Tan(steer / steered * Mathf.Deg2Rad) / wheelbase * dt * Mathf.Rad2Deg;
+                float rate = speed * (float)Math.Tan(steer / steered * Mathf.Deg2Rad) / wheelbase;
+                float limit = WheelGrip / Math.Max(Math.Abs(speed), 0.1f);
+                float turn = Mathf.Clamp(rate, -limit, limit) * dt * Mathf.Rad2Deg;
                 t.rotation = Quaternion.Euler(0, turn, 0) * t.rotation;
             }
             body.velocity = t.forward * speed + Vector3.up * body.velocity.y;
         }
 
-        private static void Contact(Collider a, Collider b, string message)
+        /// <summary>
+        /// Sends the collision message to both sides; two moving bodies that close in on each
+        /// other then share their speed along the line between them, as in a crash that
+        /// doesn't bounce.
+        /// </summary>
+        private static void Contact(Collider a, Collider b, string message, Vector3 normal)
         {
-            Vector3 va = a.attachedRigidbody != null ? a.attachedRigidbody.velocity : Vector3.zero;
-            Vector3 vb = b.attachedRigidbody != null ? b.attachedRigidbody.velocity : Vector3.zero;
+            Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+            Vector3 va = ra != null ? ra.velocity : Vector3.zero;
+            Vector3 vb = rb != null ? rb.velocity : Vector3.zero;
             Vector3 point = (a.bounds.center + b.bounds.center) * 0.5f;
-            Engine.SendToBody(a, message, Hit(a, b, point, va - vb));
-            Engine.SendToBody(b, message, Hit(b, a, point, vb - va));
+            Collision hitA = Hit(a, b, point, va - vb, normal), hitB = Hit(b, a, point, vb - va, -normal);
+
+            normal.y = 0;
+            normal = normal.normalized;
+            float closing = Vector3.Dot(va - vb, normal);
+            if (ra != null && rb != null && !ra.isKinematic && !rb.isKinematic && closing < 0)
+            {
+                float impulse = -closing / (1 / ra.mass + 1 / rb.mass);
+                ra.velocity += normal * (impulse / ra.mass);
+                rb.velocity -= normal * (impulse / rb.mass);
+            }
+            Engine.SendToBody(a, message, hitA);
+            Engine.SendToBody(b, message, hitB);
         }
 
-        private static Collision Hit(Collider self, Collider other, Vector3 point, Vector3 relativeVelocity)
+        private static Collision Hit(Collider self, Collider other, Vector3 point, Vector3 relativeVelocity, Vector3 normal)
         {
             ContactPoint contact = new ContactPoint
             {
                 point = point,
-                normal = (self.bounds.center - other.bounds.center).normalized,
+                normal = normal,
                 thisCollider = self,
                 otherCollider = other
             };
             return new Collision { contacts = new[] { contact }, relativeVelocity = relativeVelocity, collider = other };
         }
 
-        /// <summary>
-        /// Separating axis test of two turned boxes.
-        /// </summary>
-        private static bool Overlap(BoxCollider a, BoxCollider b)
+        private static bool Apart(Bounds a, Bounds b)
         {
-            Bounds wa = a.bounds, wb = b.bounds;
-            if (Math.Abs(wa.center.x - wb.center.x) > (wa.size.x + wb.size.x) / 2 ||
-                Math.Abs(wa.center.y - wb.center.y) > (wa.size.y + wb.size.y) / 2 ||
-                Math.Abs(wa.center.z - wb.center.z) > (wa.size.z + wb.size.z) / 2)
-                return false;
+            return Math.Abs(a.center.x - b.center.x) > (a.size.x + b.size.x) / 2 ||
+                   Math.Abs(a.center.y - b.center.y) > (a.size.y + b.size.y) / 2 ||
+                   Math.Abs(a.center.z - b.center.z) > (a.size.z + b.size.z) / 2;
+        }
+
+        /// <summary>
+        /// Separating axis test of two turned boxes; the normal is the axis along which they
+        /// overlap least, pointing from b to a.
+        /// </summary>
+        private static bool Overlap(BoxCollider a, BoxCollider b, out Vector3 normal)
+        {
+            normal = Vector3.zero;
             Vector3[] axesA = Axes(a), axesB = Axes(b);
             Vector3 ca = a.transform.TransformPoint(a.center), cb = b.transform.TransformPoint(b.center);
             List<Vector3> tests = new List<Vector3>(axesA);
@@ -320,6 +359,7 @@ namespace UnityEngine
             foreach (Vector3 u in axesA)
                 foreach (Vector3 v in axesB)
                     tests.Add(Vector3.Cross(u, v));
+            float least = float.MaxValue;
             foreach (Vector3 axis in tests)
             {
                 if (axis.magnitude < 1e-6f)
@@ -330,8 +370,14 @@ namespace UnityEngine
                     reach += Math.Abs(Vector3.Dot(u, l));
                 foreach (Vector3 v in axesB)
                     reach += Math.Abs(Vector3.Dot(v, l));
-                if (Math.Abs(Vector3.Dot(cb - ca, l)) > reach)
+                float apart = Vector3.Dot(ca - cb, l);
+                if (Math.Abs(apart) > reach)
                     return false;
+                if (reach - Math.Abs(apart) < least)
+                {
+                    least = reach - Math.Abs(apart);
+                    normal = apart < 0 ? -l : l;
+                }
             }
             return true;
         }

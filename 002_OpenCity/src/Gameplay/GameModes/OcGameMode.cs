@@ -207,6 +207,7 @@ namespace OpenCity.Gameplay.GameModes
 		protected override void OnFinished(bool playerWon)
 		{
 			base.OnFinished(playerWon);
+			Manager<Management.AdManager>.Instance.RegisterGameOver();
 			Manager<MenuManager>.Instance.ActivateMenu<GameOverMenu>();
 		}
 

@@ -94,6 +94,8 @@ namespace OpenCity.Gui.Menus
                 AnimatePromos();
             else
                 PromoRoot.gameObject.SetActive(false);
+
+            Manager<AdManager>.Instance.ShowMainMenuAd();
         }
 
         private void AnimatePromos()

@@ -41,8 +41,12 @@ namespace OpenCity.World.Traffic
                 // Cars destroyed elsewhere read as null and make room for new ones.
                 cars.RemoveAll(car => car == null);
 
+                if (cars.Count == job.CarCount)
+                    continue;
+
+                // A missing car is replaced once the interval since the last spawn has passed.
                 spawnTimes[job] -= Time.deltaTime;
-                if (cars.Count < job.CarCount && spawnTimes[job] <= 0f)
+                if (spawnTimes[job] <= 0f)
                 {
                     SpawnCar(job);
                     spawnTimes[job] = job.SpawnInterval;

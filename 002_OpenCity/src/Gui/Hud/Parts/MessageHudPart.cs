@@ -73,17 +73,17 @@ namespace OpenCity.Gui.Hud.Parts
 
 		public void StartAlphaChange(TextMesh tm, float fadeInTime, float stayTime, float fadeOutTime)
 		{
-			// A new message on the same text mesh cancels the running fade and starts again from
-			// fully transparent.
+			// A new message on the same text mesh cancels the running fade, and every message
+			// starts from fully transparent.
 			if (routinesByTextMesh.ContainsKey (tm)) 
 			{
 				// Stop any running coroutine targeting the textmesh
 				IEnumerator previous = routinesByTextMesh[tm];
 				StopCoroutine(previous);
-
-				// Fade immediately
-				SetAlpha(tm, 0);
 			}
+
+			// Fade immediately
+			SetAlpha(tm, 0);
 
 			IEnumerator coroutine = UpdateAlpha(tm, fadeInTime, stayTime, fadeOutTime);
 			StartCoroutine(coroutine);

@@ -138,8 +138,11 @@ public static class Device
             if (text != null && text.text.Length > 0 && text.color.a > 0)
                 screen.AppendLine("text " + go.name + ": " + text.text.Replace("\n", " / "));
             Bar bar = go.GetComponent<Bar>();
+            SegmentedBar segments = go.GetComponent<SegmentedBar>();
             if (bar != null)
                 gui.Add(go.name + " " + Mathf.RoundToInt(bar.Progress * 100) + "%");
+            else if (segments != null)
+                gui.Add(go.name + " " + segments.Segments + "/" + go.transform.childCount);
             else if (go.GetComponent<GuiComponent>() != null)
                 gui.Add(go.name);
         }

@@ -1,5 +1,4 @@
 using System;
-using Object = UnityEngine.Object;
 using System.IO;
 using OpenCity.Gameplay.GameModes;
 using OpenCity.Gui.Menus;
@@ -22,6 +21,7 @@ using ZalvaTor.Gui.Menu;
 using ZalvaTor.Input;
 using ZalvaTor.Props.Vehicles.Cars.AdvancedCar;
 using ZalvaTor.World;
+using Object = UnityEngine.Object;
 
 public class GameTests
 {
@@ -108,6 +108,11 @@ public class GameTests
         Assert.Contains("market://details?id=com.example.dinogame", printed);
         Assert.Contains("market://details?id=com.example.busgame", printed);
 
+        Device.Tap("QuickGame");
+        Engine.PressKey(KeyCode.Escape);
+        Engine.Step();
+        Assert.IsType<OcMainMenu>(ActiveMenu);
+        Assert.False(Engine.HasQuit);
         Engine.PressKey(KeyCode.Escape);
         Engine.Step();
         Assert.True(Engine.HasQuit);
@@ -698,7 +703,7 @@ public class GameTests
     }
 
     [Fact]
-    public void MissionRulesDamageBreakPropsArrestAndCacheAnAd()
+    public void MissionRulesCacheAnAdBreakHitPropsShowDamageAndLoseWithABrokenCar()
     {
         HostTests.Start();
         Assert.Contains("Caching ad...", Run(() =>
@@ -869,7 +874,7 @@ public class GameTests
     }
 
     [Fact]
-    public void DebugMessagesShowForAFrameAndTheChunkContainerCopiesTheRobbersPositions()
+    public void DebugMessagesShowUntilTheNextFramesMessagesAndTheChunkContainerCopiesTheRobbersPositions()
     {
         HostTests.Start();
         Enter("BankRobberClassic");

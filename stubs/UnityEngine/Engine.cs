@@ -36,7 +36,7 @@ namespace UnityEngine
         /// <summary>
         /// Seconds of simulated time in one frame.
         /// </summary>
-        public static float FrameTime = 0.02f;
+        private const float FrameTime = 0.02f;
 
         public static bool HasQuit { get { return quitRequested; } }
 
@@ -113,6 +113,10 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Loads the registered scene at once: the objects not kept across loads go, the scene is
+        /// built, woken, and told OnLevelWasLoaded.
+        /// </summary>
         public static void LoadLevel(string name)
         {
             int index = sceneNames.IndexOf(name);
@@ -298,9 +302,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Sends the message to the behaviours that were enabled and active when the pass began
+        /// and still are.
+        /// </summary>
         private static void SendAll(string message)
         {
-            foreach (MonoBehaviour behaviour in Behaviours(true))
+            foreach (MonoBehaviour behaviour in new List<MonoBehaviour>(Behaviours(true)))
             {
                 if (behaviour.started && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
                     Send(behaviour, message);

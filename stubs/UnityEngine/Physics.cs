@@ -83,7 +83,6 @@ namespace UnityEngine
     public struct WheelHit
     {
         public Vector3 point;
-        public float forwardSlip;
         public float sidewaysSlip;
     }
 
@@ -106,8 +105,6 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point;
-        public Vector3 normal;
-        public Collider thisCollider;
         public Collider otherCollider;
     }
 
@@ -236,7 +233,7 @@ namespace UnityEngine
             foreach ((Collider, Collider) pair in touching)
             {
                 if (!now.ContainsKey(pair) && !pair.Item1.isTrigger && !pair.Item2.isTrigger && pair.Item1 && pair.Item2)
-                    Contact(pair.Item1, pair.Item2, "OnCollisionExit", (pair.Item1.bounds.center - pair.Item2.bounds.center).normalized);
+                    Contact(pair.Item1, pair.Item2, "OnCollisionExit", Vector3.zero);
             }
             touching = new HashSet<(Collider, Collider)>(now.Keys);
         }
@@ -311,7 +308,7 @@ namespace UnityEngine
             Vector3 va = ra != null ? ra.velocity : Vector3.zero;
             Vector3 vb = rb != null ? rb.velocity : Vector3.zero;
             Vector3 point = (a.bounds.center + b.bounds.center) * 0.5f;
-            Collision hitA = Hit(a, b, point, va - vb, normal), hitB = Hit(b, a, point, vb - va, -normal);
+            Collision hitA = Hit(b, point, va - vb), hitB = Hit(a, point, vb - va);
 
             normal.y = 0;
             normal = normal.normalized;
@@ -326,15 +323,9 @@ namespace UnityEngine
             Engine.SendToBody(b, message, hitB);
         }
 
-        private static Collision Hit(Collider self, Collider other, Vector3 point, Vector3 relativeVelocity, Vector3 normal)
+        private static Collision Hit(Collider other, Vector3 point, Vector3 relativeVelocity)
         {
-            ContactPoint contact = new ContactPoint
-            {
-                point = point,
-                normal = normal,
-                thisCollider = self,
-                otherCollider = other
-            };
+            ContactPoint contact = new ContactPoint { point = point, otherCollider = other };
             return new Collision { contacts = new[] { contact }, relativeVelocity = relativeVelocity, collider = other };
         }
 

@@ -110,13 +110,18 @@ public static class Device
 
     public static Vector2 ScreenPoint(Collider target)
     {
+        return ScreenPoint(target.bounds.center);
+    }
+
+    private static Vector2 ScreenPoint(Vector3 world)
+    {
         Camera gui = UnityEngine.Object.FindObjectOfType<GuiManager>().GuiCamera;
-        return gui.WorldToScreenPoint(target.bounds.center);
+        return gui.WorldToScreenPoint(world);
     }
 
     /// <summary>
-    /// The loaded level, the active menu, the visible texts, the active GUI components and the
-    /// player's car.
+    /// The loaded level, the active menu, the visible texts, the active GUI components with their
+    /// screen points and the player's car.
     /// </summary>
     public static string Screen()
     {
@@ -139,12 +144,19 @@ public static class Device
                 screen.AppendLine("text " + go.name + ": " + text.text.Replace("\n", " / "));
             Bar bar = go.GetComponent<Bar>();
             SegmentedBar segments = go.GetComponent<SegmentedBar>();
+            string element = null;
             if (bar != null)
-                gui.Add(go.name + " " + Mathf.RoundToInt(bar.Progress * 100) + "%");
+                element = go.name + " " + Mathf.RoundToInt(bar.Progress * 100) + "%";
             else if (segments != null)
-                gui.Add(go.name + " " + segments.Segments + "/" + go.transform.childCount);
+                element = go.name + " " + segments.Segments + "/" + go.transform.childCount;
             else if (go.GetComponent<GuiComponent>() != null)
-                gui.Add(go.name);
+                element = go.name;
+            if (element != null)
+            {
+                Collider collider = go.GetComponent<BoxCollider>();
+                Vector2 point = ScreenPoint(collider != null ? collider.bounds.center : go.transform.position);
+                gui.Add(element + " (" + Mathf.RoundToInt(point.x) + " " + Mathf.RoundToInt(point.y) + ")");
+            }
         }
         if (gui.Count > 0)
             screen.AppendLine("gui: " + string.Join(", ", gui));

@@ -72,6 +72,8 @@ public class EngineTests
                 loading.progressBar = new GameObject("Bar").AddComponent<Bar>();
             }),
             ("Level", () => EngineScene.AddAwesomeScene()));
+        Engine.LoadLevel("LoadingScreen");
+        Assert.True(AwesomeCore.Instance == null);
         Engine.LoadLevel("MainMenu");
         AwesomeCore core = AwesomeCore.Instance;
         core.IsPaused = true;
@@ -140,7 +142,13 @@ public class EngineTests
 
         GameObject c = pooling.GetInstance(spark);
         pooling.Dispose(c, 0.2f);
+        pooling.Dispose(c, 0.2f);
         pooling.StopDispose(c);
+        Engine.Wait(0.5f);
+        Assert.True(c.activeSelf);
+        pooling.Dispose(c, 0.2f);
+        pooling.Dispose(c);
+        Assert.Same(c, pooling.GetInstance(spark));
         Engine.Wait(0.5f);
         Assert.True(c.activeSelf);
 
@@ -148,6 +156,9 @@ public class EngineTests
         pooling.RegisterPrefab(smoke, 2, true);
         HashSet<GameObject> smokes = new HashSet<GameObject> { pooling.GetInstance(smoke), pooling.GetInstance(smoke), pooling.GetInstance(smoke) };
         Assert.Equal(3, smokes.Count);
+        GameObject ash = Engine.Asset(() => new GameObject("Ash"));
+        pooling.RegisterPrefab(ash, 1, true);
+        Assert.NotSame(pooling.GetInstance(ash), pooling.GetInstance(ash));
     }
 
     [Fact]
@@ -162,14 +173,15 @@ public class EngineTests
         fader.OnFadeOutFinished = f => fadedOut++;
         fader.OnPulsateFinished = f => pulsed++;
 
+        fader.fadeOutAction = Fader.FadeOutAction.Disable;
         fader.FadeIn(1f);
         Engine.Wait(0.5f);
         Assert.InRange(sprite.color.a, 0.3f, 0.7f);
         Engine.Wait(0.6f);
         Assert.Equal(1f, sprite.color.a);
         Assert.Equal(1, fadedIn);
+        Assert.True(sign.activeSelf);
 
-        fader.fadeOutAction = Fader.FadeOutAction.Disable;
         fader.FadeOut(1f);
         Engine.Wait(1.1f);
         Assert.Equal(0f, sprite.color.a);
@@ -258,6 +270,14 @@ public class EngineTests
         PressAndLift(Device.ScreenPoint(cancel.collider), Device.ScreenPoint(ok.collider));
         Assert.Equal(1, clicks);
         Assert.Equal(2, downs);
+
+        Engine.SetTouch(TouchPhase.Began, Device.ScreenPoint(ok.collider));
+        Engine.Step();
+        Engine.SetTouch(TouchPhase.Canceled, Device.ScreenPoint(ok.collider));
+        Engine.Step();
+        Assert.False(ok.IsDown);
+        Assert.False(GuiManager.Instance.IsFingerIdInUse(0));
+        Assert.True(GuiManager.Instance.TouchHasCollision(new Touch { position = Device.ScreenPoint(ok.collider) }));
     }
 
     [Fact]
@@ -349,11 +369,14 @@ public class EngineTests
             menus.MenuPrefabs = new List<Menu> { main, pause };
             EngineScene.AddAwesomeScene(menus, EngineScene.SceneManager<HudManager>());
         }));
+        PlayerPrefs.SetInt("SoundEnabled", 0);
         Engine.LoadLevel("Menus");
+        Assert.NotSame(main, MenuManager.Instance.ActiveMenu);
         Engine.Step();
         MenuManager manager = MenuManager.Instance;
         MainMenu shown = Assert.IsType<MainMenu>(manager.ActiveMenu);
         Assert.True(Camera.main.animation.isPlaying);
+        Assert.Equal(0f, AudioManager.Instance.Volume);
 
         manager.ActivatePauseMenu();
         PauseMenu paused = Assert.IsType<PauseMenu>(manager.ActiveMenu);
@@ -366,6 +389,13 @@ public class EngineTests
         Assert.True(shown.gameObject.activeSelf);
         Assert.False(AwesomeCore.Instance.IsPaused);
         Assert.Equal(1f, AudioManager.Instance.Volume);
+
+        manager.ActivatePauseMenu();
+        manager.ActiveMenu.clearMenuStack = true;
+        manager.ActivateMenu(manager.ActiveMenu);
+        Assert.False(shown.gameObject.activeSelf);
+        manager.ActiveMenu.clearMenuStack = false;
+        manager.ActivateMenu(shown);
 
         Device.Tap(Device.ScreenPoint(shown.buttonPlay.collider));
         Assert.Equal("LoadingTheCity", AwesomeCore.PendingScene);
@@ -506,6 +536,11 @@ public class EngineTests
         Engine.Wait(1f);
         Assert.True(car.SpeedKmh < 0);
         Assert.Same(car.ReverseGear, car.Gear);
+
+        car.MotorInput = 0;
+        car.BrakeInput = 1;
+        Engine.Wait(1f);
+        Assert.InRange(car.SpeedKmh, -1f, 0f);
     }
 
     [Fact]

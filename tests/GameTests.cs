@@ -338,6 +338,9 @@ public class GameTests
         Transform camera = Camera.main.transform;
         Assert.InRange(PlayerCar.transform.position.z - camera.position.z, 3f, 6f);
         Assert.True(Camera.main.fieldOfView > 60f);
+
+        WorldManager.Instance.MainPlayer.Controllable = null;
+        Assert.Null(WorldManager.Instance.MainPlayer.Controllable);
     }
 
     [Fact]

@@ -17,8 +17,9 @@ namespace ZalvaTor.Core {
                     AssignNewInstance();
                 }
 
-                // Runs scene-change handling on access too, not only from OnLevelWasLoaded.
-                if(instance.HasSceneChanged) {
+                // Runs scene-change handling on access too, not only from OnLevelWasLoaded. Without
+                // an AwesomeScene there is no core, and null is returned.
+                if(instance != null && instance.HasSceneChanged) {
                     instance.OnSceneChanged();
                 }
 
@@ -86,8 +87,7 @@ namespace ZalvaTor.Core {
 
             AwesomeScene awesomeSceneInScene = FindObjectOfType<AwesomeScene>();
             if(awesomeSceneInScene != null) {
-                // If the scene has no AwesomeScene, instance stays null and the Instance getter
-                // throws on HasSceneChanged.
+                // If the scene has no AwesomeScene, instance stays null.
                 instance = Instantiate(awesomeSceneInScene.awesomeCorePrefab) as AwesomeCore;
             }
         }
@@ -263,6 +263,7 @@ namespace ZalvaTor.Core {
 
             Debug.Log("--- Scene changed to " + Application.loadedLevelName + " ---");
             lastSceneIndex = Application.loadedLevel;
+            IsExiting = false;
 
             // Cached transforms belong to the old scene, so the cache is rebuilt before
             // re-verifying.
@@ -347,8 +348,6 @@ namespace ZalvaTor.Core {
 			// Load the LoadingScene first and pass it the level name of the scene that should be loaded next
 			PendingScene = levelName;
 			Application.LoadLevel(LoadingScene);
-
-            IsExiting = false;
         }
 
 		public void RestartLevel() {
@@ -363,10 +362,9 @@ namespace ZalvaTor.Core {
         /// Returns if the game currently runs on a tablet.
         /// </summary>
         public bool IsTablet() {
-            // Only mobile platforms are measured; every other platform counts as not a tablet.
-            if(Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android) {
-                // Screen.dpi can be 0, in which case the sizes are infinite and the check returns
-                // true.
+            // Only mobile platforms that report a screen density are measured; every other case
+            // counts as not a tablet.
+            if(Screen.dpi > 0 && (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)) {
                 float width  = Screen.width / Screen.dpi;
                 float height = Screen.height / Screen.dpi;
                 

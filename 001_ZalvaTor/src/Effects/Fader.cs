@@ -212,7 +212,10 @@ namespace ZalvaTor.Effects
 			else if( OnFadeOutFinished != null )
 				OnFadeOutFinished( this );
 
-			// This also runs after a fade in, not only after a fade out.
+			// Only a fade out ends in the fade-out action.
+			if( startingAlpha < endAlpha )
+				yield break;
+
 			if( fadeOutAction == FadeOutAction.Disable )
 				gameObject.SetActive( false );
 
@@ -262,7 +265,7 @@ namespace ZalvaTor.Effects
 			if( endVisible )
 				Alpha = MaxAlpha;
 			else
-				Alpha = 0;
+				Alpha = MinAlpha;
 
 			coroutine = null;
 

@@ -46,8 +46,8 @@ namespace ZalvaTor.Gameplay
 		}
 
 		/// <summary>
-		/// The old controllable gets Leave before the new one gets Enter. Passing null throws on
-		/// Enter after the old one was left.
+		/// The old controllable gets Leave before the new one gets Enter. Passing null only leaves
+		/// the old one.
 		/// </summary>
 		public void SetControllable( Controllable controller )
 		{
@@ -56,7 +56,10 @@ namespace ZalvaTor.Gameplay
 				controllable.Leave();
 			}
 			controllable = controller;
-			controllable.Enter();
+			if( controllable )
+			{
+				controllable.Enter();
+			}
 		}
 
 		public virtual void ResetInput( )

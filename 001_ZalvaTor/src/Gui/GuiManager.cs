@@ -87,9 +87,9 @@ namespace ZalvaTor.Gui {
 					Components.GuiComponent c2 = downComponents[t.fingerId];
 					c2.UpdatePressedDown(t.position);
 				}
-				// The press ends at the component the finger started on, wherever the finger is
-				// now.
-				if(t.phase == TouchPhase.Ended) {
+				// The press ends, or is cancelled, at the component the finger started on,
+				// wherever the finger is now.
+				if(t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) {
 					if(downComponents.ContainsKey(t.fingerId)) {
 						downComponents[t.fingerId].PressUp(t.position);
 						downComponents.Remove(t.fingerId);
@@ -129,7 +129,7 @@ namespace ZalvaTor.Gui {
 		}
 		
 		public bool TouchHasCollision(Touch touch) {
-			Ray ray = camera.ScreenPointToRay(touch.position);
+			Ray ray = GuiCamera.ScreenPointToRay(touch.position);
 			return Physics.Raycast(ray, out rayCastHit);
 		}
 

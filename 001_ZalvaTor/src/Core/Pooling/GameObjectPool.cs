@@ -8,8 +8,7 @@ namespace ZalvaTor.Core.Pooling {
     public class GameObjectPool {
         public bool AutoExpand;
         /// <summary>
-        /// Half of the initial size, so 10 instances expand by 5 at a time and an initial size of 1
-        /// expands by 0.
+        /// Half of the initial size, so 10 instances expand by 5 at a time, and at least 1.
         /// </summary>
         public uint ExpandSize;
         public GameObject Root { get; private set; }
@@ -37,7 +36,7 @@ namespace ZalvaTor.Core.Pooling {
         public GameObjectPool(PoolingManager pooler, GameObject prefab, uint maxInstances, bool autoExpand) {
             this.pooler = pooler;
             this.prefab = prefab;
-            this.ExpandSize = maxInstances / 2;
+            this.ExpandSize = System.Math.Max(maxInstances / 2, 1);
 
             // Build pooling hierarchy structure
             Root = new GameObject(prefab.name);
@@ -80,8 +79,6 @@ namespace ZalvaTor.Core.Pooling {
         public GameObject GetNext() {
             GameObject instance = null;
 
-            // When an expansion adds 0 instances, GetFirstAvailable returns null and the next line
-            // throws.
             if(available.Count == 0) {
                 if(AutoExpand) {
                     Expand();

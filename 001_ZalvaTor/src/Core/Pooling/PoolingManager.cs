@@ -41,7 +41,7 @@ namespace ZalvaTor.Core.Pooling
 		private Stack<LinkedListNode<DisposeDelay>> emptyNodes;
 		/// <summary>
 		/// Lets StopDispose find and unlink a pending delay without walking the list; a second
-		/// delayed Dispose of the same instance overwrites this entry.
+		/// delayed Dispose of the same instance replaces the pending delay.
 		/// </summary>
 		private Dictionary<GameObject, LinkedListNode<DisposeDelay>> nodesByInstance;
 
@@ -150,6 +150,10 @@ namespace ZalvaTor.Core.Pooling
 				return;
 			}
 
+			// A pending delayed release would otherwise fire on the instance's next user.
+			if( nodesByInstance.ContainsKey( instance ) )
+				StopDispose( instance );
+
 			GameObjectPool pool = poolsByInstance[ instance ];
 			pool.Dispose( instance );
 		}
@@ -161,6 +165,9 @@ namespace ZalvaTor.Core.Pooling
 				Debug.LogWarning( warningInstanceNotRegistered );
 				return;
 			}
+
+			if( nodesByInstance.ContainsKey( instance ) )
+				StopDispose( instance );
 
 			DisposeDelay dd = new DisposeDelay( instance, delay );
 

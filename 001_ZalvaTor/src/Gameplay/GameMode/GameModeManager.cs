@@ -28,7 +28,10 @@ namespace ZalvaTor.Gameplay.GameMode
 
 		public virtual void SetGameMode( GameMode gameModePrefab, bool autoStart = true )
 		{
-			// Works on a copy of the prefab, so each call creates a new game mode object.
+			// Works on a copy of the prefab, so each call creates a new game mode object and the
+			// previous one is destroyed.
+			if( gameMode != null )
+				Destroy( gameMode.gameObject );
 			gameMode = (GameMode) Instantiate( gameModePrefab );
 			gameMode.transform.SetParent( transform, true );
 			gameMode.InternalAwake();

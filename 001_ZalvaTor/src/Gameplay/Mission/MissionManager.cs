@@ -62,9 +62,11 @@ namespace ZalvaTor.Gameplay.Mission
 
 		public Mission GetMissionByID( string missionID )
 		{
-			// The lookup below still runs, so an unknown ID throws after the warning.
 			if( !missionsByID.ContainsKey( missionID ) )
+			{
 				Debug.LogWarning( "Mission with ID \"" + missionID + "\" could not be found." );
+				return null;
+			}
 
 			return missionsByID[ missionID ];
 		}

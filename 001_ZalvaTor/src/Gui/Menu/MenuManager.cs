@@ -38,7 +38,7 @@ namespace ZalvaTor.Gui.Menu {
 			// Activated in both Awake and Start; the second call pushes the starting menu again if
 			// it does not clear the stack.
 			if(StartingMenu != null) {
-				ActivateMenu(StartingMenu);
+				ActivateMenu(StartingMenu.GetType());
 			}
 		}
 
@@ -161,10 +161,13 @@ namespace ZalvaTor.Gui.Menu {
 		}
 		
 		public void EraseStack() {
-			// Pops the top menu first, so it gets OnUnstacked once here; the rest are notified in
-			// the loop.
-			DeactivateMenu();
+			// Pops the top menu first, so it gets OnUnstacked once here; the rest are hidden and
+			// notified in the loop. An empty stack has nothing to pop.
+			if(menuStack.Count > 0) {
+				DeactivateMenu();
+			}
 			foreach(Menu menu in menuStack) {
+				menu.gameObject.SetActive(false);
 				menu.OnUnstacked();
 			}
 			menuStack.Clear();

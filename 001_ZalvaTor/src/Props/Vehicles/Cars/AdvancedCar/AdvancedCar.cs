@@ -120,8 +120,9 @@ namespace ZalvaTor.Props.Vehicles.Cars.AdvancedCar {
 				return;
 			}
 			
-			if(BrakeInput != 0 && SpeedKmh > 0.1f) {
-				float force = BrakeInput * BrakeForce;
+			// The brake works against the direction of travel, forward or backward.
+			if(BrakeInput != 0 && Mathf.Abs(SpeedKmh) > 0.1f) {
+				float force = BrakeInput * BrakeForce * Mathf.Sign(SpeedKmh);
 				Vector3 vec = -transform.forward * force;
 				rigidbody.AddForce(vec, ForceMode.Acceleration);
 			}
@@ -157,6 +158,7 @@ namespace ZalvaTor.Props.Vehicles.Cars.AdvancedCar {
 			bool reverse = SpeedKmh < 0;
 			
 			if(reverse && Gear != ReverseGear) {
+				GearIndex = 0;
 				SwitchGears(ReverseGear);
 			}
 			else if(!reverse && Gear == ReverseGear) {

@@ -19,7 +19,7 @@ namespace ZalvaTor.Props.Vehicles.Cars.SimpleCar.Components
 
         private void FixedUpdate()
         {
-            float velocity = Car.rigidbody.velocity.magnitude;
+            float velocity = Car.rigidbody.velocity.magnitude * 3.6f;
             float t = velocity/Car.MaxSpeedKmh;
             // Mathf.Lerp clamps t, so pitch stays within EnginePitchRange. With the range 0.8 to
             // 1.2, t 0.5 gives 1.0.

@@ -308,6 +308,8 @@ public class EngineTests
 
         Drag(gas, new Vector2(0, 144));
         Assert.Equal(1f, gas.Input, 3);
+        gas.PointerPosition = 0.5f;
+        Assert.Equal(gas.Bounds.center.y, gas.pointer.transform.position.y, 4);
         Engine.SetTouch(TouchPhase.Ended, Device.ScreenPoint(gas.collider));
         Engine.Wait(2f);
         Assert.Equal(0f, gas.Input);

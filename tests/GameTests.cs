@@ -204,6 +204,10 @@ public class GameTests
 
         Device.Tap("Back");
         Assert.IsType<OcMainMenu>(ActiveMenu);
+        garage.UseEnterAnimation = false;
+        Device.Tap("MyCars");
+        Engine.Wait(0.5f);
+        Assert.Equal(garage.CamTransform.position, Camera.main.transform.position);
     }
 
     /// <summary>
@@ -671,6 +675,9 @@ public class GameTests
         Assert.InRange(best, 60f, 170f);
 
         Device.Tap("Replay");
+        Engine.Wait(1f);
+        DriveTo(new Vector3(-10, 0, 30), 5);
+        DriveTo(new Vector3(-20, 0, 10), 3);
         WaitForResult();
         Assert.False(Mode.PlayerWon);
         Assert.Equal("Mission failed", ((OpenCity.Gameplay.GameModes.Retrieval.RetrievalResultMenu)ActiveMenu).textTitle.text);
@@ -801,6 +808,10 @@ public class GameTests
         var provider = Object.FindObjectOfType<LordaRel.AdMarvel>();
         Assert.Equal("example-interstitial", provider.siteId);
         Assert.True(provider.IsAvailable());
+        var rewarded = new GameObject("Rewarded").AddComponent<LordaRel.AdMarvel>();
+        rewarded.Init(LordaRel.CxApi.Settings, true);
+        Assert.True(rewarded.IsAvailable());
+        Object.DestroyImmediate(rewarded.gameObject);
         int coins = LordaRel.AdProviderBase.Coins;
         AdMarvelAndroidAds.AdMarvelInterstitial.Last.RaiseRewardResult(false);
         Assert.Equal(coins, LordaRel.AdProviderBase.Coins);

@@ -65,6 +65,15 @@ public class TrafficStreamingTests
         Engine.Wait(3f);
         Assert.Same(next, driver.Lane);
         Assert.NotSame(back, driver.Lane);
+
+        Intersection deadEnd = new GameObject("DeadEnd").AddComponent<Intersection>();
+        deadEnd.ConnectingRoads = new List<Road> { next.Road };
+        Assert.Same(next.Road, deadEnd.GetRoad(next.Road));
+
+        CivilianCarAI placed = ((SimpleCar)Object.Instantiate(taxi, new Vector3(30, 0, 24), Quaternion.Euler(0, -90, 0))).GetComponent<CivilianCarAI>();
+        placed.Lane = back;
+        Engine.Step();
+        Assert.NotNull(placed.Target);
     }
 
     [Fact]

@@ -20,6 +20,10 @@ public class CivilianCarAI : CarAI
         {
             SelectNewLane();
         }
+        else
+        {
+            SetNodeIndex( LaneNodeIndex );
+        }
     }
 
     protected bool IsNodeReached( Transform node )

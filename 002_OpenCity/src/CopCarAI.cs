@@ -19,7 +19,7 @@ public class CopCarAI : CarAI
         if( Target == null )
         {
             WorldManager worldManager = WorldManager.Instance;
-            if( worldManager != null && worldManager.MainPlayer != null )
+            if( worldManager != null && worldManager.MainPlayer != null && worldManager.MainPlayer.Controllable != null )
             {
                 Player player = worldManager.MainPlayer;
                 Target = player.Controllable.transform;
@@ -41,7 +41,7 @@ public class CopCarAI : CarAI
         Controllable controllable = player.Controllable;
 
         var rigidbody = collision.rigidbody;
-        if( rigidbody && rigidbody == controllable.rigidbody )
+        if( rigidbody && controllable && rigidbody == controllable.rigidbody )
         {
             var gameModeManager = ZalvaTor.Core.Managers.Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance;
             if( gameModeManager == null )

@@ -28,6 +28,9 @@ public class DebugGui : Manager<DebugGui>
 
 	private void LateUpdate ()
 	{
+		// Still set here means nothing was posted this frame, so nothing is shown.
+		if (dumpMessages)
+			messages.Clear ();
 		dumpMessages = true;
 	}
 

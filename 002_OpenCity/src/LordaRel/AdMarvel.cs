@@ -39,6 +39,7 @@ namespace LordaRel {
             if (rewardedGroup)
             {
                 siteId = sett.BuildProfile.admarvelRewardedSiteID;
+                rwdsiteId = siteId;
             }
 
 			bannerSiteId = sett.BuildProfile.admarvelBannerSiteID;
@@ -117,7 +118,7 @@ namespace LordaRel {
             if (isRewarded)
             {
                 Dictionary<string, string> customRewardParams = new Dictionary<string, string>();
-                customParams.Add("Reward", "Coins");
+                customRewardParams.Add("Reward", "Coins");
                 admarvelInterstitial.RequestRewardInterstitial(customParams, patnerID, siteId, customRewardParams);
             }
             else

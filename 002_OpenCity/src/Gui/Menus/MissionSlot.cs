@@ -59,8 +59,8 @@ namespace OpenCity.Gui.Menus
 
         private void SetUnlocked(bool unlocked)
         {
-            // Without a lock icon the state is not updated, so the slot keeps its previous
-            // unlocked value, false by default.
+            this.unlocked = unlocked;
+            // Without a lock icon only the state is kept.
             if (MissionUnlockedSpriteRenderer == null)
             {
                 Debug.LogWarning("MissionSlot " + name + " is missing a lock icon!");
@@ -68,7 +68,6 @@ namespace OpenCity.Gui.Menus
             }
 
             MissionUnlockedSpriteRenderer.gameObject.SetActive(!unlocked);
-            this.unlocked = unlocked;
         }
     }
 }

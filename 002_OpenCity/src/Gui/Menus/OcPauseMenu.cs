@@ -100,7 +100,8 @@ namespace OpenCity.Gui.Menus
             // Each input button sets the scheme and then refreshes all three indicators so exactly
             // one shows enabled.
             var carPart = HudManager.GetHudPart<CarHudPart>();
-            carPart.Setup = CarHudPart.ControllerSetup.WheelSlider;
+            if (carPart != null)
+                carPart.Setup = CarHudPart.ControllerSetup.WheelSlider;
 
             UpdateInputButtons();
         }
@@ -108,7 +109,8 @@ namespace OpenCity.Gui.Menus
         private void OnInputArrowsClicked(GuiComponent sender)
         {
             var carPart = HudManager.GetHudPart<CarHudPart>();
-            carPart.Setup = CarHudPart.ControllerSetup.ArrowPedals;
+            if (carPart != null)
+                carPart.Setup = CarHudPart.ControllerSetup.ArrowPedals;
 
             UpdateInputButtons();
         }
@@ -116,7 +118,8 @@ namespace OpenCity.Gui.Menus
         private void OnInputGyroscopeClicked(GuiComponent sender)
         {
             var carPart = HudManager.GetHudPart<CarHudPart>();
-            carPart.Setup = CarHudPart.ControllerSetup.GyroPedals;
+            if (carPart != null)
+                carPart.Setup = CarHudPart.ControllerSetup.GyroPedals;
             UpdateInputButtons();
         }
 

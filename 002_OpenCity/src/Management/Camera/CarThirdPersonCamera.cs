@@ -35,6 +35,7 @@ namespace OpenCity.Management.Camera
 
         protected override void OnTargetChanged()
         {
+            reset = true;
             Rigidbody rigidbody = Target.rigidbody;
             if (rigidbody)
             {

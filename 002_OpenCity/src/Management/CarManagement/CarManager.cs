@@ -37,8 +37,13 @@ namespace OpenCity.Management.CarManagement
 
         protected override void UpdateManager()
         {
+            // A destroyed car takes its respawn timer with it.
             if (Car == null)
+            {
+                StopCoroutine("UpdateCarFlipped");
+                carRespawnCoroutine = null;
                 return;
+            }
 
             if (RespawnCarOnFlip)
             {

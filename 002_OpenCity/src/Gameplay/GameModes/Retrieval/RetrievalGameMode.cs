@@ -84,6 +84,8 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 			dropoffInstance = (Trigger)Instantiate(DropoffPrefab);
 			dropoffInstance.transform.position = worldDropoffPosition;
 			dropoffInstance.OnTriggerEntered += OnDropoffEntered;
+			// The dropoff opens only once the package has been picked up.
+			dropoffInstance.gameObject.SetActive(false);
 
 			// Set before SetWaypoints so the first waypoint already uses the 20 m reach radius.
 			waypointDistance = 20f;
@@ -92,6 +94,7 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 
 		private void OnPickupCollected(Trigger trigger)
 		{
+			dropoffInstance.gameObject.SetActive(true);
 			SetWaypoints(WaypointsToDropoff);
 
 			hudMsg.ShowMessage("Package picked up!");

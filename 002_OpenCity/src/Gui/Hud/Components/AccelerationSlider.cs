@@ -150,7 +150,7 @@ namespace OpenCity.Gui.Hud.Components
 
 		private void UpdatePointer()
 		{
-			Vector3 newPointerPosition = Vector3.Slerp(lowerLimit, upperLimit, pointerPosition);
+			Vector3 newPointerPosition = Vector3.Lerp(lowerLimit, upperLimit, pointerPosition);
 			
 			// The pointer stays centered horizontally on the track; only its height follows the
 			// value.

@@ -122,6 +122,7 @@ namespace OpenCity.Gui.Menus.Garage
                 // put camera directly to the target
                 cam.transform.position = CamTransform.position;
                 cam.transform.rotation = CamTransform.rotation;
+                inputCameraPosition = CamTransform.position;
                 enterAnimationDone = true;
                 // Without the animation the displays must be positioned and shown immediately,
                 // since FixedUpdate will skip the lerp branch.
@@ -152,9 +153,8 @@ namespace OpenCity.Gui.Menus.Garage
             if (enterAnimationDone)
             {
                 UpdateDisplayPositions();
-                // The camera position set during the enter lerp is not copied into
-                // inputCameraPosition, which keeps its default zero vector until the first
-                // in-bounds pan in Update.
+                // inputCameraPosition follows the camera in Update, and is set to the target
+                // when the camera is put there directly on enter.
                 cam.transform.position = inputCameraPosition;
                 return;
             }

@@ -18,6 +18,9 @@ namespace OpenCity.World.Traffic.Roads
             List<Road> roadList = new List<Road>(ConnectingRoads);
             // Removes only the first match; an absent previousRoad removes nothing.
             roadList.Remove(previousRoad);
+            // At a dead end the only way on is back along the previous road.
+            if (roadList.Count == 0)
+                return previousRoad;
 
             // Integer Range excludes its upper bound, keeping the index valid.
             int randomNumber = Random.Range(0, roadList.Count);

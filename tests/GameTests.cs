@@ -583,8 +583,11 @@ public class GameTests
     public void DestructionScoresHitsBySizeBanksCombosAndEndsAfterThreeMinutesWonOrLost()
     {
         HostTests.Start();
-        Enter("Destruction");
-        Engine.Step();
+        Assert.DoesNotContain("Exception", Run(() =>
+        {
+            Enter("Destruction");
+            Engine.Step();
+        }).logged);
         var hud = ZalvaTor.Gui.Hud.HudManager.GetHudPart<OpenCity.Gameplay.GameModes.Destruction.DestructionHudPart>();
         var destruction = (OpenCity.Gameplay.GameModes.Destruction.DestructionGameMode)Mode;
         Assert.Equal("Score: 0/200", hud.TextScore.text);
@@ -608,6 +611,8 @@ public class GameTests
         int best = destruction.Score;
         Assert.Equal(best, PlayerPrefs.GetInt("DestructionMediumDifficultyBest"));
 
+        // With no police to ram it, a car standing still scores nothing and loses on time.
+        ((OpenCity.Gameplay.GameModes.Destruction.DestructionGameMode)Assets.Destruction.GameMode).PoliceSpawnJob = null;
         Device.Tap("Replay");
         Engine.Wait(1f);
         destruction = (OpenCity.Gameplay.GameModes.Destruction.DestructionGameMode)Mode;

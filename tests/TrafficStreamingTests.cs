@@ -90,9 +90,10 @@ public class TrafficStreamingTests
             EngineScene.AddAwesomeScene(EngineScene.SceneManager<WorldManager>(), traffic);
         }));
         Engine.LoadLevel("Roads");
-        WorldManager.Instance.AddPlayer<Player>();
+        Player player = WorldManager.Instance.AddPlayer<Player>();
         TrafficSpawnJob job = new TrafficSpawnJob { CarCount = 2, SpawnInterval = 0.1f };
         Assets.Make();
+        player.Controllable = (Car)Object.Instantiate(Assets.Rebel, Vector3.zero, Quaternion.identity);
         job.CarPrefabs.Add(Assets.Taxi);
         List<Car> spawned = new List<Car>();
         TrafficManager traffic = TrafficManager.Instance;

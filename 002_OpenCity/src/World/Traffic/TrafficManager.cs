@@ -7,8 +7,8 @@ using UnityEngine;
 namespace OpenCity.World.Traffic
 {
     /// <summary>
-    /// Runs the registered spawn jobs: after StartDelay seconds each job keeps its count of cars
-    /// alive, placed on lane nodes away from the player.
+    /// Runs the registered spawn jobs: after StartDelay seconds, and once the player has a car, each
+    /// job keeps its count of cars alive, placed on lane nodes away from the player.
     /// </summary>
     public class TrafficManager : Manager<TrafficManager>
     {
@@ -32,7 +32,9 @@ namespace OpenCity.World.Traffic
         protected override void UpdateManager()
         {
             elapsedTime += Time.deltaTime;
-            if (elapsedTime < StartDelay)
+            // A player still waiting for a car has nothing for cops to be aimed at yet.
+            var player = WorldManager.Instance.MainPlayer;
+            if (elapsedTime < StartDelay || (player != null && player.Controllable == null))
                 return;
 
             foreach (var job in jobs)

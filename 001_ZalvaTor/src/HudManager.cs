@@ -1,4 +1,0 @@
-using UnityEngine;
-using ZalvaTor.Core;
-using ZalvaTor.Core.Managers;
-using ZalvaTor.Gui.Hud.Parts;

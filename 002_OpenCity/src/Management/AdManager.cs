@@ -44,7 +44,7 @@ namespace OpenCity.Management
             if (levelName.Equals("TheCity") && IsAdPending)
             {
                 IsAdPending = false;
-                ShowInterstital();
+                ShowInterstitial();
             }
         }
 
@@ -75,7 +75,7 @@ namespace OpenCity.Management
                 return;
             }
 
-            ShowInterstital();
+            ShowInterstitial();
 
             mainMenuAdShown = true;
             Debug.Log("Showing main menu ad...");
@@ -91,7 +91,7 @@ namespace OpenCity.Management
             SimpleAPI.ShowGetMoreGames();
         }
 
-        public void ShowInterstital()
+        public void ShowInterstitial()
         {
             if (!AdsEnabled)
             {
@@ -110,7 +110,7 @@ namespace OpenCity.Management
         {
             if (++gameOverCount >= gameOverAdInterval)
             {
-                ShowInterstital();
+                ShowInterstitial();
                 gameOverCount = 0;
             }
         }

@@ -56,7 +56,7 @@ namespace ZalvaTor.Gameplay.GameMode
 		/// HasStarted is set before StartGameMode, and GameModeManager.StartGameMode checks it to
 		/// avoid starting twice.
 		/// </summary>
-		public void InteralStart( )
+		public void InternalStart( )
 		{
 			HasStarted = true;
 			enabled = true;

@@ -23,7 +23,7 @@ namespace ZalvaTor.Gameplay.GameMode
 			if( gameMode == null || gameMode.HasStarted )
 				return;
 
-			gameMode.InteralStart();
+			gameMode.InternalStart();
 		}
 
 		public virtual void SetGameMode( GameMode gameModePrefab, bool autoStart = true )

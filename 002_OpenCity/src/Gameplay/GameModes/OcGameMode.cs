@@ -218,7 +218,7 @@ namespace OpenCity.Gameplay.GameModes
 			UpdateArrest();
 			UpdateWaypoint();
 			UpdateCleanupProps();
-			UpdateDamagerBar();
+			UpdateDamageBar();
 			UpdateMainTimerDisplay();
 
 			if (PlayerCar.CarDamage.IsCarBroken)
@@ -247,7 +247,7 @@ namespace OpenCity.Gameplay.GameModes
 			Finish(false);
 		}
 
-		protected void UpdateDamagerBar()
+		protected void UpdateDamageBar()
 		{
 			if (hudDmgTime == null)
 				return;

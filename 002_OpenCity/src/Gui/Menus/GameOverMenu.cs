@@ -36,7 +36,7 @@ namespace OpenCity.Gui.Menus
 			if (adMan.IsAdCached())
 			{
 				Debug.Log ("Showing GameOver ad...");
-				adMan.ShowInterstital();
+				adMan.ShowInterstitial();
 				yield return new WaitForSeconds(2f);
 			}
 			else 

@@ -21,10 +21,10 @@ public class FovTuner : MonoBehaviour
 
         // Field of view grows by fovPerKmh above kmhLowerLimit. For example, at 125 km/h the
         // target is 60 + 50*0.3 = 75.
-        float currentFRom = speedKmh - kmhLowerLimit;
+        float kmhAboveLowerLimit = speedKmh - kmhLowerLimit;
         // The view eases toward the target value instead of jumping, and the result is then
         // clamped to the min and max.
-        float newFov = Mathf.Lerp( camera.fieldOfView, minimumFov + (currentFRom * fovPerKmh), Time.deltaTime * lerpSpeed );
+        float newFov = Mathf.Lerp( camera.fieldOfView, minimumFov + (kmhAboveLowerLimit * fovPerKmh), Time.deltaTime * lerpSpeed );
 
         camera.fieldOfView = Mathf.Clamp( newFov, minimumFov, maximumFov );
     }

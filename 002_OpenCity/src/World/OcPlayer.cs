@@ -177,8 +177,8 @@ namespace OpenCity.World
 			Vector3 acceleration = UnityEngine.Input.acceleration;
 			// With the default of 45 degrees this is 0.5, so a tilt x of 0.5 gives full steering
 			// and 0.25 gives half.
-			float anmMaxConst = this.AccelerationAngleMax / 90.0f;
-			float val = Mathf.Clamp(acceleration.x / anmMaxConst, -1.0f, 1.0f);
+			float fullSteerTilt = this.AccelerationAngleMax / 90.0f;
+			float val = Mathf.Clamp(acceleration.x / fullSteerTilt, -1.0f, 1.0f);
 			// The deadzone is checked after scaling. With the defaults, tilt x must exceed 0.05 to
 			// steer.
 			if (Mathf.Abs(val) > this.AccelerationDeadzone) {

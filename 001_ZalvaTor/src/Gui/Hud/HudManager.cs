@@ -46,17 +46,17 @@ namespace ZalvaTor.Gui.Hud {
 				return null;
 			}
 			
-			T tmp = (T)Instantiate(prefab);
+			T hudPart = (T)Instantiate(prefab);
 			
-			tmp.transform.parent = HudTransform;
-			tmp.transform.position = HudTransform.position;
-			tmp.transform.rotation = HudTransform.rotation;
+			hudPart.transform.parent = HudTransform;
+			hudPart.transform.position = HudTransform.position;
+			hudPart.transform.rotation = HudTransform.rotation;
 			
 			// Keyed by the prefab's runtime type, so GetHudPart<T> finds it only when T is that
 			// exact type.
-			hudParts[prefab.GetType()] = tmp;
+			hudParts[prefab.GetType()] = hudPart;
 			
-			return tmp;
+			return hudPart;
 		}
 
 		public static T GetHudPart<T>() where T : HudPart {

@@ -47,14 +47,14 @@ namespace ZalvaTor.Gui.Hud.Components {
 			Vector3 to = target.position - playerPosition;
 			Quaternion targetRotation = Quaternion.LookRotation(to);
 
-			Quaternion tmp;
+			Quaternion cameraHeading;
 			Vector3 euler = camera.transform.localRotation.eulerAngles;
 			// Only the camera's heading is cancelled; its pitch is zeroed so that tilting the
 			// camera does not tip the arrow.
 			euler.x = 0f;
-			tmp = Quaternion.Euler(euler);
+			cameraHeading = Quaternion.Euler(euler);
 
-			Quaternion cameraRotation = Quaternion.Inverse(tmp);
+			Quaternion cameraRotation = Quaternion.Inverse(cameraHeading);
 			Quaternion rotation = cameraRotation * targetRotation;
 
 			SetRotation(rotation);

@@ -33,7 +33,7 @@ namespace OpenCity.Gameplay.GameModes.BankRobber
         ///
         private BankRobberHudPart bankRobberHud;
 
-        private StringBuilder timeFormatSb = new StringBuilder( 10 );
+        private StringBuilder distanceFormatSb = new StringBuilder( 10 );
 
         protected override void AwakeGameMode()
         {
@@ -114,10 +114,10 @@ namespace OpenCity.Gameplay.GameModes.BankRobber
 
             // The StringBuilder is reused so no new string builder is allocated each frame. For
             // example, 152.7 is shown as "152m".
-            timeFormatSb.Length = 0;
-            timeFormatSb.Append( (int)distance );
-            timeFormatSb.Append( 'm' );
-            hudArrow.TextDistance.text = timeFormatSb.ToString();
+            distanceFormatSb.Length = 0;
+            distanceFormatSb.Append( (int)distance );
+            distanceFormatSb.Append( 'm' );
+            hudArrow.TextDistance.text = distanceFormatSb.ToString();
         }
 
         public override string GetResultText( out Color color )

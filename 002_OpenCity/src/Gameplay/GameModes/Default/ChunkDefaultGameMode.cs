@@ -44,8 +44,8 @@ namespace OpenCity.Gameplay.GameModes.Default
         /// </summary>
         protected Transform SetupWaypoints( Vector2[] waypointPositions )
         {
-            var chunkslManager = ChunkStreamingManager.Instance;
-            ChunkLevel chunkLevel = chunkslManager.Level;
+            var chunkStreaming = ChunkStreamingManager.Instance;
+            ChunkLevel chunkLevel = chunkStreaming.Level;
 
             // Init waypoints
             var wps = new GameObject( "Waypoints" );

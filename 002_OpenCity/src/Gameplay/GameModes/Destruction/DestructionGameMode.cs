@@ -270,13 +270,13 @@ namespace OpenCity.Gameplay.GameModes.Destruction
             // The floating label is skipped when the target is gone, but the points still count.
             if (target)
             {
-                var em = (ScoreText)Instantiate(ScoreTextPrefab, target.position, target.rotation);
+                var scoreText = (ScoreText)Instantiate(ScoreTextPrefab, target.position, target.rotation);
 
                 scoreTextSb.Length = 0;
                 scoreTextSb.Append('+');
                 scoreTextSb.Append(score);
-                em.TextMesh.text = scoreTextSb.ToString();
-                em.transform.parent = transform;
+                scoreText.TextMesh.text = scoreTextSb.ToString();
+                scoreText.transform.parent = transform;
             }
 
             // Multiplier is updated before the buffer so the HUD text written by the ScoreBuffer

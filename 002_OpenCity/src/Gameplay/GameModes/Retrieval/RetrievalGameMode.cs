@@ -47,7 +47,7 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 
 		public Timer ElapsedTimeTimer;
 
-		private readonly StringBuilder timeFormatSb = new StringBuilder(10);
+		private readonly StringBuilder distanceFormatSb = new StringBuilder(10);
 
 		protected override void AwakeGameMode()
 		{
@@ -192,10 +192,10 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 
 			// The builder is reused to avoid allocating a string per frame beyond the final
 			// ToString.
-			timeFormatSb.Length = 0;
-			timeFormatSb.Append((int) distance);
-			timeFormatSb.Append('m');
-			hudArrow.TextDistance.text = timeFormatSb.ToString();
+			distanceFormatSb.Length = 0;
+			distanceFormatSb.Append((int) distance);
+			distanceFormatSb.Append('m');
+			hudArrow.TextDistance.text = distanceFormatSb.ToString();
 		}
 
 		protected override void OnFinished(bool playerWon)

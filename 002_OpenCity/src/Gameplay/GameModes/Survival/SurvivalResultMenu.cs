@@ -35,8 +35,8 @@ namespace OpenCity.Gameplay.GameModes.Survival
 		protected override TimeStamp GetCurrent ()
 		{
 			GameModeManager gm = Manager<GameModeManager>.Instance;
-			SurvivalGameMode g = (SurvivalGameMode)gm.GameMode;
-			return g.MainTimer.TimeStamp;
+			SurvivalGameMode survivalGameMode = (SurvivalGameMode)gm.GameMode;
+			return survivalGameMode.MainTimer.TimeStamp;
 		}
 		
 		protected override TimeStamp GetValue (string key)

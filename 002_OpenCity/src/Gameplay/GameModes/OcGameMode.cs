@@ -260,7 +260,7 @@ namespace OpenCity.Gameplay.GameModes
 
 			// The bar eases toward the target using deltaTime times 10, so it closes most of the
 			// gap within about a tenth of a second.
-			damageBar.Progress = Mathf.Lerp(damageBar.Progress, targetDamageBarProgress, Time.deltaTime*endAdCacheTime);
+			damageBar.Progress = Mathf.Lerp(damageBar.Progress, targetDamageBarProgress, Time.deltaTime*10f);
 		}
 
 		private void UpdateCleanupProps()

@@ -75,10 +75,10 @@ namespace OpenCity.Management.Camera
             float currentHeight = CameraTransform.position.y;
 
             // Damp the rotation around the y-axis
-            currentRotationAngle = Mathf.LerpAngle(currentRotationAngle, wantedRotationAngle, (float)(rotationDamping * Time.deltaTime));
+            currentRotationAngle = Mathf.LerpAngle(currentRotationAngle, wantedRotationAngle, rotationDamping * Time.deltaTime);
 
             // Damp the height
-            currentHeight = Mathf.Lerp(currentHeight, wantedHeight, (float)(heightDamping * Time.deltaTime));
+            currentHeight = Mathf.Lerp(currentHeight, wantedHeight, heightDamping * Time.deltaTime);
 
             // Convert the angle into a rotation
             Quaternion currentRotation = Quaternion.Euler(0, currentRotationAngle, 0);

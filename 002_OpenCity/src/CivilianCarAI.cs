@@ -64,7 +64,7 @@ public class CivilianCarAI : CarAI
         }
         else
         {
-            var trafficManager = ZalvaTor.Core.Managers.Manager<OpenCity.World.Traffic.TrafficManager>.Instance;
+            var trafficManager = OpenCity.World.Traffic.TrafficManager.Instance;
             Lane = trafficManager.GetClosestFacingLane( exitNode, MaxRoadFacingAngle );
         }
 

@@ -43,7 +43,7 @@ public class CopCarAI : CarAI
         var rigidbody = collision.rigidbody;
         if( rigidbody && controllable && rigidbody == controllable.rigidbody )
         {
-            var gameModeManager = ZalvaTor.Core.Managers.Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance;
+            var gameModeManager = ZalvaTor.Gameplay.GameMode.GameModeManager.Instance;
             if( gameModeManager == null )
                 return;
 

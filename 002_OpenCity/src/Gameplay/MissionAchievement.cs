@@ -19,7 +19,7 @@ namespace OpenCity.Gameplay
 		/// </summary>
 		protected override bool AreConditionsMet ()
 		{
-			MissionManager mm = Manager<MissionManager>.Instance;
+			MissionManager mm = MissionManager.Instance;
 			// Before the mission manager exists, the achievement can never be met.
 			if (mm == null)
 				return false;
@@ -34,7 +34,7 @@ namespace OpenCity.Gameplay
 
 		protected override void OnUnlocked ()
 		{
-			GarageManager gm = Manager<GarageManager>.Instance;
+			GarageManager gm = GarageManager.Instance;
 			// The unlocked car also becomes the selected car, so the garage opens on it.
 			gm.SetCarUnlocked (UnlockCarPrefab, true);
 			gm.SetSelectedCar (UnlockCarPrefab);
@@ -43,7 +43,7 @@ namespace OpenCity.Gameplay
 		[ContextMenu("Test unlock")]
 		public void TestUnlock()
 		{
-			MissionManager mm = Manager<MissionManager>.Instance;
+			MissionManager mm = MissionManager.Instance;
 			foreach (Mission m in Missions) 
 			{
 				// Registers one completion per listed mission, then lets Verify unlock the

@@ -99,7 +99,7 @@ namespace OpenCity.Gameplay.GameModes
 
 			propLayer = LayerMask.NameToLayer("Props");
 
-			var hudManager = Manager<HudManager>.Instance;
+			var hudManager = HudManager.Instance;
 			// The HUD is switched off here and the parts are cached for later updates.
 			hudManager.SetHudEnabled(false);
 
@@ -108,7 +108,7 @@ namespace OpenCity.Gameplay.GameModes
 			hudArrow = HudManager.GetHudPart<ArrowHudPart>();
 			hudCar = HudManager.GetHudPart<CarHudPart>();
 
-			var trafficManager = Manager<TrafficManager>.Instance;
+			var trafficManager = TrafficManager.Instance;
 			foreach (var trafficSpawnJob in TrafficSpawnJobs)
 			{
 				trafficManager.RegisterSpawnJob(trafficSpawnJob);
@@ -120,7 +120,7 @@ namespace OpenCity.Gameplay.GameModes
 
 		protected virtual OcPlayer SpawnPlayer()
 		{
-			var worldManager = Manager<WorldManager>.Instance;
+			var worldManager = WorldManager.Instance;
 			var player = worldManager.AddPlayer<OcPlayer>();
 
 			// With no spawn point the player is still added to the world but left unplaced, and
@@ -134,7 +134,7 @@ namespace OpenCity.Gameplay.GameModes
 			player.transform.position = spawnPoint.position;
 			player.transform.rotation = spawnPoint.rotation;
 
-			var carManager = Manager<CarManager>.Instance;
+			var carManager = CarManager.Instance;
 			carManager.CarSpawnPoint = spawnPoint;
 
 			return player;
@@ -142,10 +142,10 @@ namespace OpenCity.Gameplay.GameModes
 
 		protected virtual AdvancedCar SpawnCar()
 		{
-			var playerCar = Manager<CarManager>.Instance.SpawnPlayerCar();
+			var playerCar = CarManager.Instance.SpawnPlayerCar();
 			PlayerCar = playerCar;
 
-			var worldManager = Manager<WorldManager>.Instance;
+			var worldManager = WorldManager.Instance;
 			worldManager.MainPlayer.Controllable = playerCar;
 
 			var camera = Camera.main;
@@ -180,9 +180,9 @@ namespace OpenCity.Gameplay.GameModes
 				// PropDisposalTime seconds.
 				propDisposalTimes[contactObject] = 0;
 
-				var effectManager = Manager<EffectManager>.Instance;
+				var effectManager = EffectManager.Instance;
 
-				var audioManager = Manager<AudioManager>.Instance;
+				var audioManager = AudioManager.Instance;
 				var propHitSource = audioManager.PlayAudioOnChannel(effectManager.PropHitSound, false);
 				// Random pitch between 0.8 and 1.1 keeps repeated hit sounds from sounding
 				// identical.
@@ -207,8 +207,8 @@ namespace OpenCity.Gameplay.GameModes
 		protected override void OnFinished(bool playerWon)
 		{
 			base.OnFinished(playerWon);
-			Manager<Management.AdManager>.Instance.RegisterGameOver();
-			Manager<MenuManager>.Instance.ActivateMenu<GameOverMenu>();
+			Management.AdManager.Instance.RegisterGameOver();
+			MenuManager.Instance.ActivateMenu<GameOverMenu>();
 		}
 
 		protected override void UpdateGameMode()
@@ -231,7 +231,7 @@ namespace OpenCity.Gameplay.GameModes
 			// once per mission.
 			if (time.Seconds <= endAdCacheTime && !endAdCached)
 			{
-				var adManager = Manager<Management.AdManager>.Instance;
+				var adManager = Management.AdManager.Instance;
 				adManager.CacheInterstitial();
 				endAdCached = true;
 			}
@@ -292,7 +292,7 @@ namespace OpenCity.Gameplay.GameModes
 					disposingProps.Remove(disposedProp);
 					propDisposalTimes.Remove(disposedProp);
 
-					var effectManager = Manager<EffectManager>.Instance;
+					var effectManager = EffectManager.Instance;
 
 					var particle = (ParticleSystem) Instantiate(effectManager.WoodBreakEffect, disposedProp.transform.position, Quaternion.identity);
 					// Effects are parented to the game mode so they share its lifetime.
@@ -300,7 +300,7 @@ namespace OpenCity.Gameplay.GameModes
 
 					Destroy(disposedProp);
 
-					var manager = Manager<AudioManager>.Instance;
+					var manager = AudioManager.Instance;
 
 					var index = Random.Range(0, effectManager.WoodBreakingSounds.Count);
 					var clip = effectManager.WoodBreakingSounds[index];
@@ -316,7 +316,7 @@ namespace OpenCity.Gameplay.GameModes
 		/// </summary>
 		protected virtual void ConfigureCopCar(Car copCar)
 		{
-			var player = Manager<WorldManager>.Instance.MainPlayer;
+			var player = WorldManager.Instance.MainPlayer;
 			var car = (AdvancedCar) player.Controllable;
 			var carTransform = car.transform;
 
@@ -378,7 +378,7 @@ namespace OpenCity.Gameplay.GameModes
 				currentCopToPlayerContactTime = 0f;
 				return;
 			}
-			var player = Manager<WorldManager>.Instance.MainPlayer;
+			var player = WorldManager.Instance.MainPlayer;
 			var controllable = player.Controllable;
 
 			// Arrest time builds only while the player moves below 0.3 m/s; moving pauses it

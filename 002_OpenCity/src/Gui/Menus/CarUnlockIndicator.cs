@@ -20,7 +20,7 @@ namespace OpenCity.Gui.Menus
         /// </summary>
         public void Awake()
         {
-            var instance = Manager<AchievementManager>.Instance;
+            var instance = AchievementManager.Instance;
 
             // enable only the right one
             if (instance.IsAchievementUnlocked(CarAchievement))

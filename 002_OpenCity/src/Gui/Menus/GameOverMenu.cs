@@ -15,7 +15,7 @@ namespace OpenCity.Gui.Menus
 
 		public override void OnStacked ()
 		{
-			gameMode = Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance.GameMode as OcGameMode;
+			gameMode = ZalvaTor.Gameplay.GameMode.GameModeManager.Instance.GameMode as OcGameMode;
 
 			Color col;
 			// This assumes the active game mode is an OcGameMode; any other mode leaves gameMode
@@ -32,7 +32,7 @@ namespace OpenCity.Gui.Menus
 			// opens the mode's result menu.
 			yield return new WaitForSeconds(2f);
 			
-			AdManager adMan = Manager<AdManager>.Instance;
+			AdManager adMan = AdManager.Instance;
 			if (adMan.IsAdCached())
 			{
 				Debug.Log ("Showing GameOver ad...");
@@ -44,7 +44,7 @@ namespace OpenCity.Gui.Menus
 				Debug.LogWarning("Can't show GameOver ad because it is not cached.");
 			}
 			
-			MenuManager mm = Manager<MenuManager>.Instance;
+			MenuManager mm = MenuManager.Instance;
 			mm.ActivateMenu(gameMode.GetResultMenu());
 		}
 	}

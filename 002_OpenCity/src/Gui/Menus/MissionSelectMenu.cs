@@ -21,7 +21,7 @@ namespace OpenCity.Gui.Menus
 
         private void OnBackClicked(GuiComponent sender)
         {
-            Manager<MenuManager>.Instance.DeactivateMenu();
+            MenuManager.Instance.DeactivateMenu();
         }
     }
 }

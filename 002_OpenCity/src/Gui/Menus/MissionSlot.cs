@@ -44,7 +44,7 @@ namespace OpenCity.Gui.Menus
 
         private void VerifyUnlocked()
         {
-            var missionInstance = Manager<MissionManager>.Instance;
+            var missionInstance = MissionManager.Instance;
 
             // mission unlocked if the preceding mission has been completed
             if (PrecedingMission == null || missionInstance.GetMissionCompletionCount(PrecedingMission.ID) > 0)

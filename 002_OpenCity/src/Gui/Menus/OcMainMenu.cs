@@ -45,7 +45,7 @@ namespace OpenCity.Gui.Menus
             ButtonPromoBus.OnClicked += OnPromoBusClicked;
 
             // show more games only if enabled
-            ButtonMoreGames.gameObject.SetActive(Manager<AdManager>.Instance.GmgEnabled);
+            ButtonMoreGames.gameObject.SetActive(AdManager.Instance.GmgEnabled);
         }
 
         private void OnPromoHeliClicked(GuiComponent sender)
@@ -69,7 +69,7 @@ namespace OpenCity.Gui.Menus
             {
                 // Quit goes through SimpleAPI only when both ads and more-games are enabled;
                 // otherwise the game quits directly.
-                if (Manager<AdManager>.Instance.AdsEnabled && Manager<AdManager>.Instance.GmgEnabled)
+                if (AdManager.Instance.AdsEnabled && AdManager.Instance.GmgEnabled)
                 {
                     SimpleAPI.QuitGame();
                 }
@@ -90,12 +90,12 @@ namespace OpenCity.Gui.Menus
             anim.Play();
 
             // map crosspromos
-            if (Manager<AdManager>.Instance.CrossPromotionsEnabled)
+            if (AdManager.Instance.CrossPromotionsEnabled)
                 AnimatePromos();
             else
                 PromoRoot.gameObject.SetActive(false);
 
-            Manager<AdManager>.Instance.ShowMainMenuAd();
+            AdManager.Instance.ShowMainMenuAd();
         }
 
         private void AnimatePromos()
@@ -126,23 +126,23 @@ namespace OpenCity.Gui.Menus
 
         private void OnQuickGameClicked(GuiComponent sender)
         {
-            Manager<MenuManager>.Instance.ActivateMenu<QuickGameMenu>();
+            MenuManager.Instance.ActivateMenu<QuickGameMenu>();
         }
 
         private void OnMoreGamesClicked(GuiComponent sender)
         {
-            Manager<AdManager>.Instance.ShowMoreGames();
+            AdManager.Instance.ShowMoreGames();
         }
 
         private void OnMyCarsClicked(GuiComponent sender)
         {
-            var menuManager = Manager<MenuManager>.Instance;
+            var menuManager = MenuManager.Instance;
             menuManager.ActivateMenu<GarageMenu>();
         }
 
         private void OnMissionsClicked(GuiComponent sender)
         {
-            var menuManager = Manager<MenuManager>.Instance;
+            var menuManager = MenuManager.Instance;
             menuManager.ActivateMenu<MissionSelectMenu>();
         }
     }

@@ -57,7 +57,7 @@ namespace OpenCity.Gui.Menus
         private void OnResumeClicked(GuiComponent sender)
         {
             AwesomeCore.Instance.IsPaused = false;
-            Manager<MenuManager>.Instance.DeactivateMenu();
+            MenuManager.Instance.DeactivateMenu();
         }
 
         private void OnRestartClicked(GuiComponent sender)
@@ -75,14 +75,14 @@ namespace OpenCity.Gui.Menus
         public override void OnStacked()
         {
             // mute sounds
-            Manager<AudioManager>.Instance.Volume = 0f;
+            AudioManager.Instance.Volume = 0f;
             AwesomeCore.Instance.IsPaused = true;
         }
 
         public override void OnUnstacked()
         {
             // unmute sounds
-            var audioManager = Manager<AudioManager>.Instance;
+            var audioManager = AudioManager.Instance;
             // Restores full volume only if sound is enabled, so pausing never turns sound back on.
             audioManager.Volume = audioManager.SoundEnabled ? 1f : 0f;
             AwesomeCore.Instance.IsPaused = false;
@@ -91,7 +91,7 @@ namespace OpenCity.Gui.Menus
         private void OnSoundClicked(GuiComponent sender)
         {
             // toggle sound state
-            var audioManager = Manager<AudioManager>.Instance;
+            var audioManager = AudioManager.Instance;
             audioManager.SoundEnabled = !audioManager.SoundEnabled;
         }
 

@@ -47,7 +47,7 @@ namespace OpenCity.Gui.Menus
 
         private void OnBackClicked(GuiComponent sender)
         {
-            Manager<MenuManager>.Instance.DeactivateMenu();
+            MenuManager.Instance.DeactivateMenu();
         }
 
         private void StartMission(Mission mission)

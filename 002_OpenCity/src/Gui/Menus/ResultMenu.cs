@@ -27,7 +27,7 @@ namespace OpenCity.Gui.Menus
 
         protected OcGameMode GameMode
         {
-            get { return Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance.GameMode as OcGameMode; }
+            get { return ZalvaTor.Gameplay.GameMode.GameModeManager.Instance.GameMode as OcGameMode; }
         }
 
         // Values
@@ -61,7 +61,7 @@ namespace OpenCity.Gui.Menus
 
             // The more-games button is shown only when the build allows it; OnPlayerLost relies on
             // the same flag.
-            buttonMoreGames.gameObject.SetActive(Manager<AdManager>.Instance.GmgEnabled);
+            buttonMoreGames.gameObject.SetActive(AdManager.Instance.GmgEnabled);
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace OpenCity.Gui.Menus
 
         protected void ConfigureTitle()
         {
-            OcGameMode mode = Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance.GameMode as OcGameMode;
+            OcGameMode mode = ZalvaTor.Gameplay.GameMode.GameModeManager.Instance.GameMode as OcGameMode;
 
             Color color;
             textTitle.text = mode.GetResultText(out color);
@@ -109,7 +109,7 @@ namespace OpenCity.Gui.Menus
 
         protected virtual void OnPlayerLost()
         {
-            if (!Manager<AdManager>.Instance.GmgEnabled)
+            if (!AdManager.Instance.GmgEnabled)
             {
                 // Without the more-games button the layout has a gap, so replay takes the
                 // next-mission slot.
@@ -168,7 +168,7 @@ namespace OpenCity.Gui.Menus
 
         private void OnMoreGamesClicked(ZalvaTor.Gui.Components.GuiComponent sender)
         {
-            Manager<AdManager>.Instance.ShowMoreGames();
+            AdManager.Instance.ShowMoreGames();
         }
 
         private void OnMainMenuClicked(ZalvaTor.Gui.Components.GuiComponent sender)
@@ -178,7 +178,7 @@ namespace OpenCity.Gui.Menus
 
         private void OnNextMissionClicked(ZalvaTor.Gui.Components.GuiComponent sender)
         {
-            Manager<MenuManager>.Instance.ActivateMenu<MissionSelectMenu>();
+            MenuManager.Instance.ActivateMenu<MissionSelectMenu>();
         }
     }
 }

@@ -146,7 +146,7 @@ namespace OpenCity.Gameplay.GameModes.BankRobber
 
         public override ZalvaTor.Gui.Menu.Menu GetResultMenu()
         {
-            return ZalvaTor.Core.Managers.Manager<ZalvaTor.Gui.Menu.MenuManager>.Instance.GetMenu<BankRobberResultMenu>();
+            return ZalvaTor.Gui.Menu.MenuManager.Instance.GetMenu<BankRobberResultMenu>();
         }
 
         protected override string GetKeyPrefix()

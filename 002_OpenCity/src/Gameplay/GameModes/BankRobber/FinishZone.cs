@@ -25,7 +25,7 @@ namespace OpenCity.Gameplay.GameModes.BankRobber
             if( collider != null && controllable != null && collider.attachedRigidbody == controllable.rigidbody )
             {
                 // Player entered finish zone
-                var gameModeManager = ZalvaTor.Core.Managers.Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance;
+                var gameModeManager = ZalvaTor.Gameplay.GameMode.GameModeManager.Instance;
                 // This cast assumes the zone is only used while BankRobberGameMode is active.
                 var bankRobberGameMode = (BankRobberGameMode)gameModeManager.GameMode;
                 bankRobberGameMode.OnFinishReached();

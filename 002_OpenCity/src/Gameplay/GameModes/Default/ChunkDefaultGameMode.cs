@@ -27,7 +27,7 @@ namespace OpenCity.Gameplay.GameModes.Default
         /// </summary>
         protected virtual void OnChunksLoaded()
         {
-            var chunkStreaming = ZalvaTor.Core.Managers.Manager<OpenCity.World.Streaming.ChunkStreamingManager>.Instance;
+            var chunkStreaming = ChunkStreamingManager.Instance;
             chunkStreaming.OnChunksLoaded -= OnChunksLoaded;
 
             SpawnCar();
@@ -35,7 +35,7 @@ namespace OpenCity.Gameplay.GameModes.Default
             // Set after SpawnCar, so UpdateGameMode never runs without a spawned car.
             areChunksLoaded = true;
 
-            ZalvaTor.Core.Managers.Manager<ZalvaTor.Gui.Hud.HudManager>.Instance.SetHudEnabled( true );
+            HudManager.Instance.SetHudEnabled( true );
         }
 
         /// <summary>

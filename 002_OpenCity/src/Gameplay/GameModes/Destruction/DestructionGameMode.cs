@@ -118,7 +118,7 @@ namespace OpenCity.Gameplay.GameModes.Destruction
             SetScore(0);
             SetScoreBuffer(0);
 
-            var trafficManager = Manager<TrafficManager>.Instance;
+            var trafficManager = TrafficManager.Instance;
             // Traffic, including police, starts spawning at once instead of after a delay.
             trafficManager.StartDelay = 0;
             if (PoliceSpawnJob != null)
@@ -209,7 +209,7 @@ namespace OpenCity.Gameplay.GameModes.Destruction
 
             if (destroyedJobs.Count > 0)
             {
-                var trafficManager = Manager<TrafficManager>.Instance;
+                var trafficManager = TrafficManager.Instance;
                 for (var i = 0; i < destroyedJobs.Count; i++)
                 {
                     var job = destroyedJobs[i];
@@ -226,7 +226,7 @@ namespace OpenCity.Gameplay.GameModes.Destruction
                         AddScoreToBuffer(CalculateScoreForMesh(mesh, meshFilters[0].transform.lossyScale), destroyedCar.transform);
                     }
 
-                    var effectManager = Manager<EffectManager>.Instance;
+                    var effectManager = EffectManager.Instance;
                     var expl = (ParticleSystem)Instantiate(effectManager.CarExplosionEffect, destroyedCar.transform.position, destroyedCar.transform.rotation);
                     expl.transform.parent = transform;
 
@@ -417,7 +417,7 @@ namespace OpenCity.Gameplay.GameModes.Destruction
 
         public override ZalvaTor.Gui.Menu.Menu GetResultMenu()
         {
-            return Manager<ZalvaTor.Gui.Menu.MenuManager>.Instance.GetMenu<DestructionResultMenu>();
+            return ZalvaTor.Gui.Menu.MenuManager.Instance.GetMenu<DestructionResultMenu>();
         }
 
         public override string GetResultText(out Color color)

@@ -40,7 +40,7 @@ namespace OpenCity.Gameplay.GameModes.Destruction
 
         protected override int GetCurrent()
         {
-            var gameModeMgr = ZalvaTor.Core.Managers.Manager<ZalvaTor.Gameplay.GameMode.GameModeManager>.Instance;
+            var gameModeMgr = ZalvaTor.Gameplay.GameMode.GameModeManager.Instance;
             var gm = (DestructionGameMode)gameModeMgr.GameMode;
 
             return gm.Score;

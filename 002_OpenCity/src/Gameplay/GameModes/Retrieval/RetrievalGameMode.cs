@@ -69,11 +69,11 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 
 			retrievalHudPart.TextBestTime.text = bestTimeText;
 
-			var trafficManager = Manager<TrafficManager>.Instance;
+			var trafficManager = TrafficManager.Instance;
 			// Traffic starts with no delay in this mode.
 			trafficManager.StartDelay = 0f;
 
-			var streamingManager = Manager<ChunkStreamingManager>.Instance;
+			var streamingManager = ChunkStreamingManager.Instance;
 			var worldPickupPosition = streamingManager.Level.GetWorldPosition(PickupPosition);
 			pickupInstance = (Trigger)Instantiate(PickupPrefab, worldPickupPosition, Quaternion.identity);
 			// The pickup stays assigned after triggering, so arrow logic preferring pickupInstance
@@ -207,7 +207,7 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 
 		public override Menu GetResultMenu()
 		{
-			return Manager<MenuManager>.Instance.GetMenu<RetrievalResultMenu>();
+			return MenuManager.Instance.GetMenu<RetrievalResultMenu>();
 		}
 
 		protected override string GetKeyPrefix()

@@ -24,7 +24,7 @@ namespace OpenCity.Gameplay.GameModes.Retrieval
 
 		protected override TimeStamp GetCurrent()
 		{
-			var gameModeManager = Manager<GameModeManager>.Instance;
+			var gameModeManager = GameModeManager.Instance;
 			var retrievalGameMode = (RetrievalGameMode) gameModeManager.GameMode;
 			return retrievalGameMode.MainTimer.TimeStamp;
 		}

@@ -40,7 +40,7 @@ namespace OpenCity.Gameplay.GameModes.Survival
 		{
 			base.AwakeGameMode();
 
-			var trafficManager = Manager<TrafficManager>.Instance;
+			var trafficManager = TrafficManager.Instance;
 			// Hard reuses the medium police job; difficulty beyond that comes from the cop tuning
 			// and a longer time.
 			var policeSpawnJob = Difficulty == Difficulty.Low ? PoliceSpawnJobLow : PoliceSpawnJobMedium;
@@ -131,7 +131,7 @@ namespace OpenCity.Gameplay.GameModes.Survival
 
 		public override Menu GetResultMenu()
 		{
-			return Manager<MenuManager>.Instance.GetMenu<SurvivalResultMenu>();
+			return MenuManager.Instance.GetMenu<SurvivalResultMenu>();
 		}
 
 		public override string GetResultText(out Color color)

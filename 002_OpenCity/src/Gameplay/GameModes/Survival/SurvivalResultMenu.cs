@@ -34,7 +34,7 @@ namespace OpenCity.Gameplay.GameModes.Survival
 		
 		protected override TimeStamp GetCurrent ()
 		{
-			GameModeManager gm = Manager<GameModeManager>.Instance;
+			GameModeManager gm = GameModeManager.Instance;
 			SurvivalGameMode survivalGameMode = (SurvivalGameMode)gm.GameMode;
 			return survivalGameMode.MainTimer.TimeStamp;
 		}

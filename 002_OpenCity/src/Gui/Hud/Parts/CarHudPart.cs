@@ -114,7 +114,7 @@ namespace OpenCity.Gui.Hud.Parts
 
 		private void OnToggleCameraClicked(GuiComponent sender)
 		{
-			CarManager cm = Manager<CarManager>.Instance;
+			CarManager cm = CarManager.Instance;
 			if (cm == null)
 				return;
 
@@ -209,7 +209,7 @@ namespace OpenCity.Gui.Hud.Parts
 
 		private void UpdateSpeedIndicators()
 		{
-			CarManager cm = Manager<CarManager>.Instance;
+			CarManager cm = CarManager.Instance;
 			if (cm == null || cm.Car == null)
 				return;
 

@@ -35,7 +35,7 @@ namespace OpenCity.Gui.Hud.Parts
 				textMesh.fontStyle = FontStyle;
 				textMesh.characterSize = CharacterSize;
 
-				GuiManager gm = Manager<GuiManager>.Instance;
+				GuiManager gm = GuiManager.Instance;
 				Camera camera = gm.GuiCamera;
 				// Moves only x and y to the viewport point, so the text mesh keeps its own depth.
 				Vector3 viewportPosition = camera.ViewportToWorldPoint(ViewportPosition);

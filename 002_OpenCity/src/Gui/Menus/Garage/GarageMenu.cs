@@ -142,7 +142,7 @@ namespace OpenCity.Gui.Menus.Garage
 
         private void OnBackClicked(GuiComponent sender)
         {
-            Manager<MenuManager>.Instance.DeactivateMenu();
+            MenuManager.Instance.DeactivateMenu();
         }
 
         private void FixedUpdate()
@@ -207,7 +207,7 @@ namespace OpenCity.Gui.Menus.Garage
         /// </summary>
         private void SpawnCars()
         {
-            var garageManager = Manager<GarageManager>.Instance;
+            var garageManager = GarageManager.Instance;
 
             var allCars = garageManager.CarDatabase.Cars;
             for (var i = 0; i < allCars.Count; i++)
@@ -267,7 +267,7 @@ namespace OpenCity.Gui.Menus.Garage
         private void UpdateDisplayPositions()
         {
             var cam = Camera.main;
-            var guiCam = Manager<ZalvaTor.Gui.GuiManager>.Instance.GuiCamera;
+            var guiCam = ZalvaTor.Gui.GuiManager.Instance.GuiCamera;
 
             // for every display
             for (var i = 0; i < carStatsDisplaysRoot.childCount; i++)
@@ -291,7 +291,7 @@ namespace OpenCity.Gui.Menus.Garage
         [ContextMenu("Test unlock cars")]
         private void TestUnlockAllCars()
         {
-            var instance = Manager<OpenCity.Management.GarageManager>.Instance;
+            var instance = GarageManager.Instance;
 
             foreach (var car in instance.CarDatabase.Cars)
             {

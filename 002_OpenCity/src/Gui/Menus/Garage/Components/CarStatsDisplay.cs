@@ -29,7 +29,7 @@ namespace OpenCity.Gui.Menus.Garage.Components
 		{
 			ButtonSelect.OnClicked += OnSelectClicked;
 		
-			GarageManager gm = Manager<GarageManager>.Instance;
+			GarageManager gm = GarageManager.Instance;
 			// Subscribes to the garage events so the buttons update when the selection or unlock
 			// state changes elsewhere.
 			gm.OnSelectedCarChanged += OnSelectedCarChanged;
@@ -48,14 +48,14 @@ namespace OpenCity.Gui.Menus.Garage.Components
 
 		void OnSelectClicked (GuiComponent sender)
 		{
-			GarageManager gm = Manager<GarageManager>.Instance;
+			GarageManager gm = GarageManager.Instance;
 			gm.SetSelectedCarID(targetCarID);
 			UpdateButtons();
 		}
 
 		public void SetCarID(string carID)
 		{
-			GarageManager gm = Manager<GarageManager>.Instance;
+			GarageManager gm = GarageManager.Instance;
 
 			targetCarID = carID;
 			targetCar = gm.GetCarPrefabByID(carID);
@@ -83,7 +83,7 @@ namespace OpenCity.Gui.Menus.Garage.Components
 
 		private void UpdateButtons()
 		{
-			GarageManager gm = Manager<GarageManager>.Instance;
+			GarageManager gm = GarageManager.Instance;
 			bool isSelected = (gm.GetSelectedCarID () == targetCarID);
 			bool isUnlocked = gm.IsCarUnlocked(targetCarID);
 
